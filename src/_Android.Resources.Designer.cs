@@ -1,0 +1,6 @@
+namespace Lornezo
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}
