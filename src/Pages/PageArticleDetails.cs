@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Mvvm.Input;
 using Lornezo.Engines;
 using Lornezo.Models;
-using Lornezo.PopUp;
 using Lornezo.Services;
 
 #pragma warning disable CA1416
@@ -121,7 +120,7 @@ public partial class PageArticleDetails : ContentPage
                             TextColor = Colors.White
                         }.Row(0),
 
-                      labebTitle =   new Label
+                      (labebTitle =   new Label
                         {
                             Margin=new Thickness(5, 10, 5, 0),
                             FontSize=18,
@@ -134,7 +133,7 @@ public partial class PageArticleDetails : ContentPage
                             HorizontalTextAlignment= TextAlignment.Center,
                             FontFamily = Utils.ProgramFontName,
                             Text = Utils.ToUpper( Article.Title)
-                        }.Row(1),
+                        }).Row(1),
 
                         new Label
                         {
@@ -209,7 +208,7 @@ public partial class PageArticleDetails : ContentPage
 
 
 
-                        webView = new WebView
+                        (webView = new WebView
                         {
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
@@ -221,7 +220,7 @@ public partial class PageArticleDetails : ContentPage
                             },
 
                             BackgroundColor = Utils.ColorBackGroundAll,
-                        }.Row(3),
+                        }).Row(3),
 
 
 

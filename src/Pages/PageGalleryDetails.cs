@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using Lornezo.Engines;
-using Lornezo.Loading;
 using Lornezo.Models;
 using Lornezo.Services;
 using System.Collections.ObjectModel;

@@ -389,7 +389,7 @@ namespace Lornezo.Pages
                     // Animates ScrollX from the current offset to the target. Each frame jumps
                     // there with animation off, so the Animation alone controls the motion.
                     var headerLeftScrollAnimation = new Animation(
-                            property: x => { headerScroll.ScrollToAsync(x, point.Y, false); },
+                            callback: x => { headerScroll.ScrollToAsync(x, point.Y, false); },
                             start: headerScroll.ScrollX,
                             end: point.X,
                             easing: null,

@@ -191,7 +191,7 @@ namespace Lornezo.Pages {
                     })
                     
                 };
-                carouselView.IndicatorView = new IndicatorView {
+                var indicatorView = new IndicatorView {
                     IndicatorColor = Colors.LightGray,
                     SelectedIndicatorColor = Engines.Utils.ColorBackGroundProgramTitle,
                     Margin = new Thickness(0, 10, 0, -10),
@@ -201,7 +201,8 @@ namespace Lornezo.Pages {
                     VerticalOptions = LayoutOptions.End
                 };
                 Main.Children.Add(carouselView);
-                Main.Children.Add(carouselView.IndicatorView);
+                carouselView.IndicatorView = indicatorView;
+                Main.Children.Add(indicatorView);
                 #endregion
 
                 #region Daily Writers
@@ -289,7 +290,7 @@ namespace Lornezo.Pages {
                         return border;
                     })
                 };
-                carouselViewDailyWriters.IndicatorView = new IndicatorView {
+                var indicatorViewDailyWriters = new IndicatorView {
                     IndicatorColor = Colors.LightGray,
                     SelectedIndicatorColor = Engines.Utils.ColorBackGroundProgramTitle,
                     Margin = new Thickness(0, 10, 0, -10),
@@ -301,7 +302,8 @@ namespace Lornezo.Pages {
 
                 DailyWritersStack.Children.Add(UIHelper.GetTextHeader("Günün Yazarları", Engines.Utils.ColorFontRed));
                 DailyWritersStack.Children.Add(carouselViewDailyWriters);
-                DailyWritersStack.Children.Add(carouselViewDailyWriters.IndicatorView);
+                carouselViewDailyWriters.IndicatorView = indicatorViewDailyWriters;
+                DailyWritersStack.Children.Add(indicatorViewDailyWriters);
 
                 Main.Children.Add(DailyWritersStack);
                 #endregion

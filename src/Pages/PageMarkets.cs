@@ -5,7 +5,6 @@ using Lornezo.Services;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Layouts;
 using Lornezo.Engines;
-using Lornezo.Components;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Microsoft.Maui.ApplicationModel;
 using System;

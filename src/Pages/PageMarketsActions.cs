@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Threading.Tasks;
-using Lornezo.Components;
 using Lornezo.Engines;
 using Lornezo.Models;
 using Microsoft.Maui.Devices;

@@ -1,9 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Lornezo.Engines;
-using Lornezo.Engines.Messages;
 using Lornezo.Models;
 using Lornezo.Services;
-using Lornezo.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;

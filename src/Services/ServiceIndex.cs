@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace Lornezo.Services
 {
-    public class ServiceIndex
+    public partial class ServiceIndex
     {
         /// <summary>
         /// Returns an empty list on an empty reply or on failure; failures are logged and also
