@@ -30,6 +30,26 @@ public class PageNewsDetails : ContentPage
         {
             this.News = News;
             readarticles = serviceFavorite.ReadFavorites();
+            // The story's comments, with the votes stored on this device merged in as
+            // PageArticleDetails does: a vote from the last 4 minutes is not counted by the
+            // server yet, so its change is added here.
+            comments = serviceComment.GetComments(News.Id, 0, 20).Result;
+            commentsStored = serviceCommentStored.ReadFavorites();
+            foreach (ModelComment item in comments)
+            {
+                ModelStoredComment itemStored = serviceCommentStored.IsInFavorites(commentsStored, item.Id);
+                if (itemStored != null)
+                {
+                    item.IsDislike = itemStored.isDislike;
+                    item.isLike = itemStored.isLike;
+                    TimeSpan Difference = DateTime.Now - itemStored.Time;
+                    if (Difference.Days == 0 && Difference.Hours == 0 && Difference.Minutes < 4)
+                    {
+                        item.LikeCount += itemStored.LikeCount;
+                        item.DislikeCount += itemStored.DislikeCount;
+                    }
+                }
+            }
             Title = Utils.ProgramTitle;
             BackgroundColor = Utils.ColorBackGroundAll;
             scrollView = new ScrollView { VerticalScrollBarVisibility = ScrollBarVisibility.Always };
