@@ -53,21 +53,41 @@ public class MainLoop : SynchronizationContext, IDispatcherProvider, IDispatcher
         return done.Task.GetAwaiter().GetResult();
     }
 
-    /// <summary>
-    /// Waits until nothing is queued for the main thread and no worker of the thread pool is busy
-    /// (besides the caller), for a short while in a row, or until the limit.
-    /// </summary>
-    public void WaitUntilQuiet(TimeSpan limit)
+    /// <summary>Workers of the thread pool that are running something now.</summary>
+    public static int BusyWorkers()
     {
-        int own = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+        ThreadPool.GetMaxThreads(out int max, out _);
+        ThreadPool.GetAvailableThreads(out int free, out _);
+        return max - free;
+    }
+
+    /// <summary>
+    /// The workers that stay busy while the app is idle (a host that blocks some, as a test runner
+    /// does): the fewest seen over a short while.
+    /// </summary>
+    public static int IdleWorkers()
+    {
+        int fewest = BusyWorkers();
+        for (int i = 0; i < 5; i++)
+        {
+            Thread.Sleep(10);
+            fewest = Math.Min(fewest, BusyWorkers());
+        }
+        return fewest;
+    }
+
+    /// <summary>
+    /// Waits until nothing is queued for the main thread and no more workers of the thread pool
+    /// are busy than before the command (idle), for a short while in a row, or until the limit.
+    /// </summary>
+    public void WaitUntilQuiet(int idle, TimeSpan limit)
+    {
         var end = DateTime.UtcNow + limit;
         int calm = 0;
         while (DateTime.UtcNow < end && calm < 4)
         {
             Thread.Sleep(50);
-            ThreadPool.GetMaxThreads(out int max, out _);
-            ThreadPool.GetAvailableThreads(out int free, out _);
-            bool quiet = queue.Count == 0 && Volatile.Read(ref running) == 0 && max - free <= own;
+            bool quiet = queue.Count == 0 && Volatile.Read(ref running) == 0 && BusyWorkers() <= idle;
             calm = quiet ? calm + 1 : 0;
         }
     }

@@ -34,6 +34,7 @@ public class Phone
         Utils.DomainName = domain.TrimEnd('/');
         Directory.CreateDirectory(dataDirectory);
 
+        int idle = MainLoop.IdleWorkers();
         Loop = new MainLoop(Print);
         DispatcherProvider.SetCurrent(Loop);
         PhoneDevice.Install(new PhoneFileSystem(dataDirectory), new PhoneApps(Print), new PhoneDevice());
@@ -56,7 +57,7 @@ public class Phone
             ((IWindow)window).Activated();
             return true;
         });
-        Loop.WaitUntilQuiet(TimeSpan.FromSeconds(30));
+        Loop.WaitUntilQuiet(idle, TimeSpan.FromSeconds(30));
     }
 
     /// <summary>Alerts are printed and answered at once with their (cancel) button.</summary>
@@ -88,15 +89,22 @@ public class Phone
             lock (printed) start = printed.Length;
             var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             string verb = words.Length > 0 ? words[0] : "";
-            Loop.Invoke(() => Execute(verb, words));
-            Loop.WaitUntilQuiet(TimeSpan.FromSeconds(30));
+            Act(() => Execute(verb, words));
             if (verb is "tap" or "type" or "refresh" or "back" or "go" or "show")
                 Loop.Invoke(() => { Show(); return true; });
             lock (printed) return printed.ToString(start, printed.Length - start);
         }
     }
 
-    bool Execute(string verb, string[] words)
+    /// <summary>Runs an action on the main thread, as a touch would, and waits until the page is quiet.</summary>
+    public void Act(Action action)
+    {
+        int idle = MainLoop.IdleWorkers();
+        Loop.Invoke(() => { action(); return true; });
+        Loop.WaitUntilQuiet(idle, TimeSpan.FromSeconds(30));
+    }
+
+    void Execute(string verb, string[] words)
     {
         switch (verb)
         {
@@ -129,7 +137,6 @@ public class Phone
                 Print("commands: show, tap N, type N TEXT, refresh, back, menu, go ROUTE, quit");
                 break;
         }
-        return true;
     }
 
     void Show()

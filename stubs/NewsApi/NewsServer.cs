@@ -2,7 +2,9 @@
 // (snake_case keys), and does the work the site does: filtering, paging, sorting, counting reads,
 // storing comments and votes, and computing the market tops.
 using System.Globalization;
+using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Unicode;
 
 namespace Lornezo.NewsApi;
 
@@ -10,7 +12,8 @@ public class NewsServer
 {
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
     {
-        PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower
+        PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
+        Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
     };
 
     static readonly CultureInfo Turkish = new("tr-TR");
@@ -31,7 +34,6 @@ public class NewsServer
     {
         var builder = WebApplication.CreateBuilder(args);
         builder.Logging.ClearProviders();
-        builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower);
         string path = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json");
         var server = new NewsServer(JsonSerializer.Deserialize<NewsData>(File.ReadAllText(path), Json));
         var app = builder.Build();
