@@ -13,7 +13,6 @@ public partial class ModelArticle : ObservableObject
     [JsonPropertyName("summary")] public string Summary { get; set; }
     [JsonPropertyName("publish_date")] public string PublishDate { get; set; }
     [JsonPropertyName("link")] public string Link { get; set; }
-    [JsonPropertyName("post_type")] public string PostType { get; set; }
     [JsonPropertyName("image_s")] public string ImageS { get; set; }
     [JsonPropertyName("image")] public string Image { get; set; }
     [JsonPropertyName("category")] public ModelCategory Category { get; set; }

@@ -139,7 +139,6 @@ public class NewsServer
         summary = post.Summary,
         publish_date = PublishDate(post),
         link = post.Link,
-        post_type = post.PostType,
         image_s = post.Image,
         image = post.Image,
         category = data.Categories.FirstOrDefault(c => c.Id == post.CategoryId)
