@@ -61,10 +61,7 @@ public class MainLoop : SynchronizationContext, IDispatcherProvider, IDispatcher
         return max - free;
     }
 
-    /// <summary>
-    /// The workers that stay busy while the app is idle (a host that blocks some, as a test runner
-    /// does): the fewest seen over a short while.
-    /// </summary>
+    /// <summary>The fewest workers busy over a short while.</summary>
     public static int IdleWorkers()
     {
         int fewest = BusyWorkers();
@@ -78,7 +75,7 @@ public class MainLoop : SynchronizationContext, IDispatcherProvider, IDispatcher
 
     /// <summary>
     /// Waits until nothing is queued for the main thread and no more workers of the thread pool
-    /// are busy than before the command (idle), for a short while in a row, or until the limit.
+    /// are busy than while the app is idle, for a short while in a row, or until the limit.
     /// </summary>
     public void WaitUntilQuiet(int idle, TimeSpan limit)
     {

@@ -24,6 +24,10 @@ public class Phone
     readonly object runLock = new();
     List<View> touchables = new();
 
+    // Workers of the thread pool that stay busy while the app is idle (none in a console; a
+    // test runner blocks some): the fewest seen before any command.
+    int idleWorkers;
+
     /// <summary>
     /// Starts the app against the news site at domain, with its data folder at dataDirectory.
     /// Everything printed goes to output as well as to the answers of Run.
@@ -34,7 +38,7 @@ public class Phone
         Utils.DomainName = domain.TrimEnd('/');
         Directory.CreateDirectory(dataDirectory);
 
-        int idle = MainLoop.IdleWorkers();
+        idleWorkers = MainLoop.IdleWorkers();
         Loop = new MainLoop(Print);
         DispatcherProvider.SetCurrent(Loop);
         PhoneDevice.Install(new PhoneFileSystem(dataDirectory), new PhoneApps(Print), new PhoneDevice());
@@ -57,7 +61,7 @@ public class Phone
             ((IWindow)window).Activated();
             return true;
         });
-        Loop.WaitUntilQuiet(idle, TimeSpan.FromSeconds(30));
+        Loop.WaitUntilQuiet(idleWorkers, TimeSpan.FromSeconds(30));
     }
 
     /// <summary>Alerts are printed and answered at once with their (cancel) button.</summary>
@@ -99,9 +103,9 @@ public class Phone
     /// <summary>Runs an action on the main thread, as a touch would, and waits until the page is quiet.</summary>
     public void Act(Action action)
     {
-        int idle = MainLoop.IdleWorkers();
+        idleWorkers = Math.Min(idleWorkers, MainLoop.IdleWorkers());
         Loop.Invoke(() => { action(); return true; });
-        Loop.WaitUntilQuiet(idle, TimeSpan.FromSeconds(30));
+        Loop.WaitUntilQuiet(idleWorkers, TimeSpan.FromSeconds(30));
     }
 
     void Execute(string verb, string[] words)

@@ -41,8 +41,8 @@ public class RuleTests : AppTest
     public void HomeSections_ComeFromTheirCacheFilesWhenThePayloadIsMissing()
     {
         Go("anasayfa");
-        var home = Phone.Loop.Invoke(() => new PageMain("Ana Sayfa"));
-        Run("show");
+        PageMain home = null;
+        Phone.Act(() => home = new PageMain("Ana Sayfa"));
         try
         {
             Utils.DomainName = "http://127.0.0.1:1";
@@ -68,8 +68,8 @@ public class RuleTests : AppTest
     public void LastMinute_ShowsTheCacheFirst_ThenPutsTheServersNewPostsOnTop()
     {
         File.WriteAllText(AppFile("lastminute.json"), JsonSerializer.Serialize(new List<ModelArticle> { new() { Id = "eski", Title = "Önbellekten" } }));
-        var page = Phone.Loop.Invoke(() => new PageNews("Son Dakika", "lastminute"));
-        Phone.Act(() => page.GetLastMinutesList());
+        PageNews page = null;
+        Phone.Act(() => (page = new PageNews("Son Dakika", "lastminute")).GetLastMinutesList());
         var list = Field<ObservableCollection<ModelArticle>>(page, "NewsList");
         Assert.Equal(21, list.Count);
         Assert.Equal("n1", list[0].Id);
@@ -138,9 +138,9 @@ public class RuleTests : AppTest
     [Fact]
     public void AuthorLists_MergeById_AddingNewAndDroppingGone()
     {
-        var authors = Phone.Loop.Invoke(() => new PageAuthors("Yazarlar"));
-        var daily = Phone.Loop.Invoke(() => new PageAuthorsDaily("Günün Yazarları"));
-        Run("show");
+        PageAuthors authors = null;
+        PageAuthorsDaily daily = null;
+        Phone.Act(() => (authors, daily) = (new PageAuthors("Yazarlar"), new PageAuthorsDaily("Günün Yazarları")));
         Call(authors, "Update", new List<ModelAuthor> { new() { Id = "a" }, new() { Id = "b" } });
         Call(authors, "Update", new List<ModelAuthor> { new() { Id = "b" }, new() { Id = "c" } });
         Assert.Equal(new[] { "b", "c" }, Field<ObservableCollection<ModelAuthor>>(authors, "AuthorList").Select(a => a.Id));
