@@ -92,9 +92,9 @@ public class ServiceArticle
             if (File.Exists(fileName))
             {
                 string readtext = File.ReadAllText(fileName);
-                // WriteLine ends each id with a newline, so splitting on '\n' leaves a trailing
-                // empty entry. A "\r\n" newline would also leave a '\r' at the end of each id.
-                string[] linetext = readtext.Split('\n');
+                // WriteLine ends each id with a newline; empty entries and a '\r' of "\r\n"
+                // newlines are dropped, so only the ids come back.
+                string[] linetext = readtext.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 foreach (string line in linetext)
                 {
                     retval.Add(line);

@@ -14,9 +14,8 @@ public class TimeConverter : IValueConverter
             DateTime datetime;
             System.Globalization.CultureInfo provider = new System.Globalization.CultureInfo("tr-TR");
             string format = "dd MMMM yyyy HH:mm";
-            // On parse failure datetime stays DateTime.MinValue, so the span is huge and the
-            // result is a large day count, not "Şimdi".
-            DateTime.TryParseExact(sTimeVal, format, provider, System.Globalization.DateTimeStyles.None, out datetime);
+            // A date that does not parse yields "Şimdi", as a non-string value does.
+            if (!DateTime.TryParseExact(sTimeVal, format, provider, System.Globalization.DateTimeStyles.None, out datetime)) { return "Şimdi"; }
 
             // Only the largest unit is shown: 1 day 5 hours gives "1 gün". A future time gives a
             // negative span and "Şimdi".

@@ -9,7 +9,7 @@ public class HtmlTextConverter : IValueConverter
     public object? Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         try {
-            string tGet = (string)value;
+            string tGet = value?.ToString() ?? String.Empty;
             // Non-greedy match strips each tag separately, so text between tags survives. Entities
             // are decoded only after tags are gone.
             string tTrim = Regex.Replace(tGet, "<.*?>", String.Empty); 

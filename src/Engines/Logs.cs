@@ -17,9 +17,10 @@ public static class Logs
     public static void LogException(string str, Exception ex)
     {
         string[] splitted = str.Split('+');
-        // Throws IndexOutOfRange when the stack trace has no line info, or NullReference when the
+        // The line number is left empty when the stack trace has no line info, or when the
         // exception was never thrown.
-        string s1 = ex.StackTrace.Split(":line ")[1];
+        string[] lines = ex.StackTrace?.Split(":line ") ?? new string[0];
+        string s1 = lines.Length > 1 ? lines[1] : "";
 
         if (splitted.Length > 1)
         {

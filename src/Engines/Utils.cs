@@ -40,12 +40,12 @@ public static class Utils
 
     /// <summary>
     /// Path is appended directly to DomainName, so it must start with "/". Blocks the calling
-    /// thread; any unsuccessful response returns an empty string, so callers cannot tell failure
-    /// from empty content.
+    /// thread; a failed request or an unsuccessful response throws (RestSharp's Get), and each
+    /// service catches it and shows its "okunamadı" alert.
     /// </summary>
     public static string RestAPICall(string path)
     {
-        var client = new RestClient(DomainName + path);
+        using var client = new RestClient(DomainName + path);
         var request = new RestRequest();
         request.Method = Method.Get;
         request.RequestFormat = DataFormat.Json;

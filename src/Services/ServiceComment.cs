@@ -114,7 +114,7 @@ namespace Lornezo.Services
         {
             try
             {
-                var client = new RestClient($"{Utils.DomainName}/api/v6/comment-vote");
+                using var client = new RestClient($"{Utils.DomainName}/api/v6/comment-vote");
                 var request = new RestRequest
                 {
                     Method = Method.Post,
@@ -156,7 +156,7 @@ namespace Lornezo.Services
         {
             try
             {
-                var client = new RestClient($"{Utils.DomainName}/api/v6/comments");
+                using var client = new RestClient($"{Utils.DomainName}/api/v6/comments");
                 var request = new RestRequest
                 {
                     Method = Method.Post,

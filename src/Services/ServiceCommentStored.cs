@@ -6,6 +6,9 @@ namespace Lornezo.Services
 {
     public class ServiceCommentStored
     {
+        // Changes are made one at a time and in the order they were asked for, so none is lost.
+        static readonly SemaphoreSlim fileGate = new(1, 1);
+
         /// <summary>
         /// Comment favourites are kept as one JSON array in the app data folder.
         /// </summary>
@@ -35,6 +38,8 @@ namespace Lornezo.Services
             }
             catch (Exception ex)
             {
+                // An unreadable file is kept aside, so the next write does not erase what it holds.
+                if (ex is JsonException) File.Copy(GetFileName(), GetFileName() + ".bak", true);
                 Logs.LogException(ex);
             }
             return retval;
@@ -72,11 +77,12 @@ namespace Lornezo.Services
         }
 
         /// <summary>
-        /// Every change rereads the whole file, edits the list and writes it back, so two changes
-        /// running at once can lose one of them.
+        /// Every change rereads the whole file, edits the list and writes it back, one change at a
+        /// time.
         /// </summary>
         public async Task AddFavorites(ModelStoredComment article)
         {
+            await fileGate.WaitAsync();
             try
             {
                 await Task.Run(() =>
@@ -90,6 +96,10 @@ namespace Lornezo.Services
             {
                 Logs.LogException(ex);
             }
+            finally
+            {
+                fileGate.Release();
+            }
         }
 
         /// <summary>
@@ -99,6 +109,7 @@ namespace Lornezo.Services
         /// </summary>
         public async Task RemoveFavorites(ModelStoredComment article)
         {
+            await fileGate.WaitAsync();
             try
             {
                 await Task.Run(() =>
@@ -112,10 +123,15 @@ namespace Lornezo.Services
             {
                 Logs.LogException(ex);
             }
+            finally
+            {
+                fileGate.Release();
+            }
         }
 
         public async Task RemoveFavorites(string CommentId)
         {
+            await fileGate.WaitAsync();
             try
             {
                 await Task.Run(() =>
@@ -129,6 +145,10 @@ namespace Lornezo.Services
             catch (Exception ex)
             {
                 Logs.LogException(ex);
+            }
+            finally
+            {
+                fileGate.Release();
             }
         }
 

@@ -6,6 +6,9 @@ namespace Lornezo.Services
 {
     public class ServiceFavorite
     {
+        // Changes are made one at a time and in the order they were asked for, so none is lost.
+        static readonly SemaphoreSlim fileGate = new(1, 1);
+
         /// <summary>
         /// Article favourites are kept in a file apart from comment favourites.
         /// </summary>
@@ -31,6 +34,8 @@ namespace Lornezo.Services
             }
             catch (Exception ex)
             {
+                // An unreadable file is kept aside, so the next write does not erase what it holds.
+                if (ex is JsonException) File.Copy(GetFileName(), GetFileName() + ".bak", true);
                 Logs.LogException(ex);
             }
             return retval;
@@ -60,6 +65,7 @@ namespace Lornezo.Services
         /// </summary>
         public async Task AddFavorites(ModelArticle article)
         {
+            await fileGate.WaitAsync();
             try
             {
                 await Task.Run(() =>
@@ -73,6 +79,10 @@ namespace Lornezo.Services
             {
                 Logs.LogException(ex);
             }
+            finally
+            {
+                fileGate.Release();
+            }
         }
 
         /// <summary>
@@ -81,6 +91,7 @@ namespace Lornezo.Services
         /// </summary>
         public async Task RemoveFavorites(ModelArticle article)
         {
+            await fileGate.WaitAsync();
             try
             {
                 await Task.Run(() =>
@@ -93,6 +104,10 @@ namespace Lornezo.Services
             catch (Exception ex)
             {
                 Logs.LogException(ex);
+            }
+            finally
+            {
+                fileGate.Release();
             }
         }
     }

@@ -197,6 +197,8 @@ public class NewsJobTests : AppTest
             Assert.Contains("ALERT Kategoriler okunamadı", Run("refresh"));
             Assert.Contains("ALERT Ana sayfa haberler okunamadı", Go("anasayfa"));
             broken.StopAsync().Wait();
+            // A refused vote is logged with an exception that was never thrown.
+            Assert.Null(Record.Exception(() => Logs.LogException("PostCommentVote", new Exception("Not Found"))));
         }
         finally
         {

@@ -90,6 +90,10 @@ public class RuleTests : AppTest
             service.AddFavorites(new ModelArticle { Id = "x1", PublishDate = "2026-01-01" }).Wait();
             service.AddFavorites(new ModelArticle { Id = "x2", PublishDate = "2026-03-01" }).Wait();
             Assert.Equal(new[] { "x2", "x1" }, service.ReadFavorites().Select(a => a.Id));
+
+            File.WriteAllText(path, "[{\"Id\":\"x0\"");
+            service.AddFavorites(new ModelArticle { Id = "x3" }).Wait();
+            Assert.Equal("[{\"Id\":\"x0\"", File.ReadAllText(path + ".bak"));
         }
         finally
         {
@@ -130,9 +134,11 @@ public class RuleTests : AppTest
         var service = new ServiceArticle();
         service.SetReadArticles(new List<string> { "r1", "r2" }, "au-9");
         service.SetReadArticles(new List<string> { "r3" }, "au-9");
-        Assert.Equal(new[] { "r1", "r2", "r3" }, service.GetReadArticles("au-9").Where(l => l != ""));
+        Assert.Equal(new[] { "r1", "r2", "r3" }, service.GetReadArticles("au-9"));
         service.SetReadArticles(new List<string> { "r4", "r5" }, "au-9");
-        Assert.Equal(new[] { "r4", "r5" }, service.GetReadArticles("au-9").Where(l => l != ""));
+        Assert.Equal(new[] { "r4", "r5" }, service.GetReadArticles("au-9"));
+        File.WriteAllText(AppFile("ReadArticles_au-9.txt"), "r6\r\nr7\r\n");
+        Assert.Equal(new[] { "r6", "r7" }, service.GetReadArticles("au-9"));
     }
 
     [Fact]
