@@ -27,13 +27,17 @@ public partial class PageArticleDetails : ContentPage
 
     public PageArticleDetails(ModelArticle Article, string AuthorId)
     {
+        // The page is built once its comments and details have come, fetched off the main
+        // thread so it is never held.
+        MainThread.BeginInvokeOnMainThread(async () =>
+        {
         try
         {
             bool isCommentAllowed = true;
 
             if (isCommentAllowed)
             {
-                comments = serviceComment.GetComments(Article.Id, 0, 20).Result;
+                comments = await Task.Run(() => serviceComment.GetComments(Article.Id, 0, 20));
                 commentsStored = serviceCommentStored.ReadFavorites();
 
                 if (commentsStored.Count > 0 && comments.Count > 0)
@@ -59,7 +63,7 @@ public partial class PageArticleDetails : ContentPage
             }
 
             this.AuthorId = AuthorId;
-            ModelNews News = service.GetArticleDetailsById(Article.Id).Result;
+            ModelNews News = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
             this.News = News;
 
             Title = Utils.ProgramTitle;
@@ -95,7 +99,7 @@ public partial class PageArticleDetails : ContentPage
                             Aspect = Aspect.Fill,
                             HeightRequest=120,
                             WidthRequest=120,
-                            Source =News.Author.Image.Url,
+                            Source =News.Author?.Image?.Url,
                             HorizontalOptions = LayoutOptions.Start,
                         }.Row(0),
 
@@ -106,7 +110,7 @@ public partial class PageArticleDetails : ContentPage
                             FontAttributes = FontAttributes.Bold,
                             HorizontalOptions = LayoutOptions.StartAndExpand,
                             FontFamily = Utils.ProgramFontName,
-                            Text = News.Author.Name,
+                            Text = News.Author?.Name,
                             TextColor = Colors.White
                         }.Row(0),
 
@@ -116,7 +120,7 @@ public partial class PageArticleDetails : ContentPage
                             FontSize=14,
                             HorizontalOptions = LayoutOptions.StartAndExpand,
                             FontFamily = Utils.ProgramFontName,
-                            Text = News.Author.Email,
+                            Text = News.Author?.Email,
                             TextColor = Colors.White
                         }.Row(0),
 
@@ -521,9 +525,10 @@ public partial class PageArticleDetails : ContentPage
                                     CornerRadius = 6,
                                     FontSize = 16,
                                     Text="Gönder"
-                                }.Assign(out Button btnSendComment).Invoke(btn=> btn.Clicked+= (sender,args)=>
+                                }.Assign(out Button btnSendComment).Invoke(btn=> btn.Clicked+= async (sender,args)=>
                                 {
-                                    serviceComment.PostComment(News.Id,"Mobil kullanıcı", commentEditor.Text,"");
+                                    // Only a comment with text is sent, and only a sent one is confirmed.
+                                    if (string.IsNullOrWhiteSpace(commentEditor.Text) || !await serviceComment.PostComment(News.Id,"Mobil kullanıcı", commentEditor.Text,"")) return;
 
                                     MainThread.BeginInvokeOnMainThread(() =>
                                     {
@@ -555,6 +560,7 @@ public partial class PageArticleDetails : ContentPage
             Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, ex);
 #endif
         }
+        });
     }
     private async void ButtonSubCommands_Clicked(ModelComment Comment)
     {
@@ -741,10 +747,10 @@ public partial class PageArticleDetails : ContentPage
             if (percent < 300)
             {
                 percent += 10;
+                labebTitle.FontSize += 2;
             }
 
             SetPercentage(webView, percent);
-            labebTitle.FontSize += 2;
         }
         catch (Exception ex)
         {
@@ -760,10 +766,10 @@ public partial class PageArticleDetails : ContentPage
             if (percent > 10)
             {
                 percent -= 10;
+                labebTitle.FontSize -= 2;
             }
 
             SetPercentage(webView, percent);
-            labebTitle.FontSize -= 2;
 
 
 

@@ -248,9 +248,9 @@ public class PageAuthors : PageLayoutMain
     {
         try
         {
-            // .Result waits synchronously for the service, so Update runs only after the response
-            // has arrived.
-            var Authors = service.GetAuthors(0, 100).Result;
+            // The service is waited for off the main thread, and Update runs on it once the
+            // response has arrived.
+            var Authors = await Task.Run(() => service.GetAuthors(0, 100));
             Update(Authors);
         }
         catch (Exception ex)
@@ -259,14 +259,13 @@ public class PageAuthors : PageLayoutMain
         }
     }
 
-    private void RefreshView_Refresh(object sender, EventArgs e)
+    private async void RefreshView_Refresh(object sender, EventArgs e)
     {
         try
         {
-            // GetAuthors is not awaited. Because it finishes its fetch synchronously, the spinner
-            // is cleared only after the data is in. The delayed second half of the first load
-            // still arrives later.
-            GetAuthors();
+            // GetAuthors is awaited, so the spinner is cleared only after the data is in. The
+            // delayed second half of the first load still arrives later.
+            await GetAuthors();
             refreshView.IsRefreshing = false;
         }
         catch (Exception ex)
@@ -309,6 +308,10 @@ public class PageAuthors : PageLayoutMain
                 }
                 for (int i = 0; i < c; i++)
                     AuthorList.Add(Authors[i]);
+                // tosearch is a copy of the last received list, and the merge below compares the
+                // next response against it; it is set before the delay, so a refresh meanwhile
+                // merges instead of adding every author again.
+                tosearch = Authors.ToList();
                 // Thread.Sleep runs on a pool thread, so the UI thread is not held during the
                 // delay. The remaining items must still be added through BeginInvokeOnMainThread
                 // because AuthorList is bound to the layout.
@@ -321,9 +324,6 @@ public class PageAuthors : PageLayoutMain
                             AuthorList.Add(Authors[i]);
                     });
                 });
-                // tosearch is a copy of the last received list, and the merge below compares the
-                // next response against it.
-                tosearch = Authors.ToList();
                 return;
             }
             // When the new response is shorter than what is shown, the list is rebuilt from
@@ -340,8 +340,8 @@ public class PageAuthors : PageLayoutMain
             // taken out of tosearch, unmatched new ones go to toadd, and whatever is left in
             // tosearch has disappeared and is removed from the view. For example, shown {1,2,3}
             // and received {2,3,4} give 4 appended and 1 removed, so the result is {2,3,4}.
-            // Authors already shown keep their existing objects, and new ones are added at the end
-            // whatever their position in the response.
+            // Authors already shown take the new data (their latest post may have changed), and new
+            // ones are added at the end whatever their position in the response.
             toadd.Clear();
             foreach (var item in Authors)
             {
@@ -354,6 +354,8 @@ public class PageAuthors : PageLayoutMain
                         // Removing from the list being enumerated is allowed only because the loop
                         // breaks right after. This also keeps an Id from matching twice.
                         tosearch.Remove(ok);
+                        int shown = AuthorList.IndexOf(AuthorList.FirstOrDefault(a => a.Id == item.Id));
+                        if (shown >= 0) AuthorList[shown] = item;
                         break;
                     }
                 }
@@ -366,7 +368,8 @@ public class PageAuthors : PageLayoutMain
             }
             foreach (var item in tosearch)
             {
-                AuthorList.Remove(item);
+                // By Id: the shown author may be an object of an earlier response.
+                AuthorList.Remove(AuthorList.FirstOrDefault(a => a.Id == item.Id));
             }
             // This replaces the leftovers with the full new response, ready for the next merge.
             tosearch = Authors.ToList();

@@ -310,21 +310,21 @@ namespace Lornezo.Pages
                 Logs.LogException(MethodInfo.GetCurrentMethod().DeclaringType.FullName, ex);
             }
         }
-        private void Update(List<ModelAuthorDaily> Authors)
+        private async void Update(List<ModelAuthorDaily> Authors)
         {
             try
             {
                 // On the first load the list is empty, so every author is appended. The 20 ms
-                // pause between items spaces out the collection-change notifications so entries
-                // appear one by one.
+                // pause between items, awaited so the main thread is free to draw, spaces out the
+                // collection-change notifications so entries appear one by one.
                 if (AuthorList.Count == 0)
                 {
+                    tosearch = Authors.ToList();
                     foreach (ModelAuthorDaily author in Authors)
                     {
                         AuthorList.Add(author);
-                        Thread.Sleep(20);
+                        await Task.Delay(20);
                     }
-                    tosearch = Authors.ToList();
 
                 }
                 else if (Authors.Count < AuthorList.Count)
@@ -357,6 +357,9 @@ namespace Lornezo.Pages
                                 // because the break follows at once. Without the break the
                                 // enumerator would throw.
                                 _ = tosearch.Remove(search);
+                                // The shown author takes the new data, its latest post among them.
+                                int shown = AuthorList.IndexOf(search);
+                                if (shown >= 0) AuthorList[shown] = author;
                                 break;
                             }
                         }
@@ -377,8 +380,8 @@ namespace Lornezo.Pages
                     foreach (ModelAuthorDaily remove in tosearch)
                     {
                         // Removal goes by the object held in tosearch, which came from the
-                        // previous result. It only takes effect where that same item is in
-                        // AuthorList.
+                        // previous result; matched authors are replaced above, so AuthorList
+                        // holds the objects of the previous result.
                         _ = AuthorList.Remove(remove);
                     }
                 }

@@ -340,13 +340,13 @@ namespace Lornezo.Pages
                     FontSize = 16
                 };
                 stackAdded.Children.Add(sendButton);
-                // The post is sent without awaiting, so the editor is cleared and the confirmation
-                // shown whether or not the call succeeds. An empty editor is also sent.
-                sendButton.Clicked += (sender, args) =>
+                // Only a reply with text is sent; the editor is cleared and the confirmation shown
+                // once the post has succeeded.
+                sendButton.Clicked += async (sender, args) =>
                 {
                         // Comment.Id is passed as the parent so the new text is posted as a reply
                         // to the comment shown at the top.
-                        serviceComment.PostComment(Comment.PostId, "xx", commentEditor.Text, Comment.Id);
+                        if (string.IsNullOrWhiteSpace(commentEditor.Text) || !await serviceComment.PostComment(Comment.PostId, "xx", commentEditor.Text, Comment.Id)) return;
 
                         MainThread.BeginInvokeOnMainThread(() =>
                         {

@@ -291,9 +291,9 @@ public class PageMyWorld : PageLayoutMain
         try
         {
 
-            // Result waits for the details before the page is built; a failure surfaces as an
-            // exception caught below, and the page is then not opened.
-            ModelNews resultNews = service.GetArticleDetailsById(Article.Id).Result;
+            // The details are waited for off the main thread before the page is built; a failure
+            // surfaces as an exception caught below, and the page is then not opened.
+            ModelNews resultNews = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
             // The details come from the news service, which has no favourite state, so the flag is
             // copied from the list item for the detail page to show.
             resultNews.IsFavorite = Article.IsFavorite;
@@ -379,7 +379,7 @@ public class PageMyWorld : PageLayoutMain
         try
         {
 
-            ModelNews resultNews = service.GetArticleDetailsById(Article.Id).Result;
+            ModelNews resultNews = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
             resultNews.IsFavorite = Article.IsFavorite;
 
 
@@ -445,11 +445,12 @@ public class PageMyWorld : PageLayoutMain
                 // them run.
                 readarticles = serviceFavorites.ReadFavorites();
 
-                // An empty favourites list only shows the notice; ArticleList is left as it was.
+                // An empty favourites list empties ArticleList and shows the notice.
                 if (readarticles.Count == 0)
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
+                        ArticleList.Clear();
                         borderWarning.IsVisible = true;
                     });
                 }

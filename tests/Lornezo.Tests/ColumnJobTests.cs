@@ -36,6 +36,7 @@ public class ColumnJobTests : AppTest
         Type("Köşe yorumu");
         Assert.Contains("ALERT Yorumlarınız iletilmiştir.", TapButton("Gönder"));
         Assert.Contains("\"name\":\"Mobil kullanıcı\",\"comment_text\":\"Köşe yorumu\"", Get("/api/v6/comments?post_id=k1"));
+        Assert.DoesNotContain("iletilmiştir", TapButton("Gönder"));
 
         screen = TapButton("Yazarın Tüm Yazıları");
         Assert.IsType<PageArticles>(Current);
@@ -56,6 +57,7 @@ public class ColumnJobTests : AppTest
 
         Type("Yanıtım");
         Assert.Contains("ALERT Yorumlarınız iletilmiştir.", TapButton("Gönder"));
+        Assert.DoesNotContain("iletilmiştir", TapButton("Gönder"));
         Run("back");
         Run("back");
         TapItem("k1");

@@ -118,6 +118,15 @@ public class NewsJobTests : AppTest
         while (Phone.Screen.Touchables.Any(v => v is ImageButton { Source: FileImageSource { File: "d_favoriteblack.png" } }))
             screen = TapButton("d_favoriteblack");
         Assert.Contains("Size özel bir Dünya", screen);
+
+        // The last favourite taken back on its details page leaves the list on return.
+        File.WriteAllText(AppFile("FavoriteArticles.txt"), "[{\"id\":\"n9\",\"title\":\"Başlık n9\",\"IsFavorite\":true}]");
+        Run("refresh");
+        TapItem("n9");
+        TapButton("d_favoriteblack");
+        screen = Run("back");
+        Assert.DoesNotContain("Başlık n9", screen);
+        Assert.Contains("Size özel bir Dünya", screen);
     }
 
     [Fact]
@@ -199,6 +208,8 @@ public class NewsJobTests : AppTest
             broken.StopAsync().Wait();
             // A refused vote is logged with an exception that was never thrown.
             Assert.Null(Record.Exception(() => Logs.LogException("PostCommentVote", new Exception("Not Found"))));
+            // A column whose details do not come still opens, with its title.
+            Assert.Contains("BAŞLIK K1", TapItem("k1"));
         }
         finally
         {

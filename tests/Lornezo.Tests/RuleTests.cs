@@ -13,8 +13,10 @@ public class RuleTests : AppTest
 {
     public RuleTests(AppFixture app) : base(app) { }
 
-    void Call(object owner, string method, params object[] args) => Phone.Act(() =>
-        owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(owner, args));
+    void Call(object owner, string method, params object[] args) => Phone.Act(() => Invoke(owner, method, args));
+
+    static void Invoke(object owner, string method, params object[] args) =>
+        owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(owner, args);
 
     static ModelArticle A(string id) => new() { Id = id };
 
@@ -142,19 +144,31 @@ public class RuleTests : AppTest
     }
 
     [Fact]
-    public void AuthorLists_MergeById_AddingNewAndDroppingGone()
+    public void AuthorLists_MergeById_AddingNewAndDroppingGone_ShownAuthorsTakeTheNewData()
     {
         PageAuthors authors = null;
         PageAuthorsDaily daily = null;
         Phone.Act(() => (authors, daily) = (new PageAuthors("Yazarlar"), new PageAuthorsDaily("Günün Yazarları")));
-        Call(authors, "Update", new List<ModelAuthor> { new() { Id = "a" }, new() { Id = "b" } });
-        Call(authors, "Update", new List<ModelAuthor> { new() { Id = "b" }, new() { Id = "c" } });
-        Assert.Equal(new[] { "b", "c" }, Field<ObservableCollection<ModelAuthor>>(authors, "AuthorList").Select(a => a.Id));
+        static List<ModelAuthor> All(params string[] ids) => ids.Select(id => new ModelAuthor { Id = id }).ToList();
+        static List<ModelAuthorDaily> Daily(params string[] ids) => ids.Select(id => new ModelAuthorDaily { Id = id }).ToList();
+
+        // A refresh within the first load's delay merges instead of adding every author again.
+        var shownAll = Field<ObservableCollection<ModelAuthor>>(authors, "AuthorList");
+        Phone.Act(() => { Invoke(authors, "Update", All("a", "b")); Invoke(authors, "Update", All("a", "b")); });
+        Assert.Equal(new[] { "a", "b" }, shownAll.Select(a => a.Id));
+        Call(authors, "Update", All("a", "b", "c"));
+        var newest = All("b", "c", "d");
+        Call(authors, "Update", newest);
+        Assert.Equal(new[] { "b", "c", "d" }, shownAll.Select(a => a.Id));
+        Assert.Same(newest[0], shownAll[0]);
 
         var shown = Field<ObservableCollection<ModelAuthorDaily>>(daily, "AuthorList");
         Phone.Loop.Invoke(() => { shown.Clear(); return true; });
-        Call(daily, "Update", new List<ModelAuthorDaily> { new() { Id = "a" }, new() { Id = "b" } });
-        Call(daily, "Update", new List<ModelAuthorDaily> { new() { Id = "b" }, new() { Id = "c" } });
-        Assert.Equal(new[] { "b", "c" }, shown.Select(a => a.Id));
+        Call(daily, "Update", Daily("a", "b"));
+        Call(daily, "Update", Daily("a", "b", "c"));
+        var newestDaily = Daily("b", "c", "d");
+        Call(daily, "Update", newestDaily);
+        Assert.Equal(new[] { "b", "c", "d" }, shown.Select(a => a.Id));
+        Assert.Same(newestDaily[0], shown[0]);
     }
 }
