@@ -195,12 +195,11 @@ namespace Lornezo
 
         }
 
-        private void RefreshView_Refresh(object sender, EventArgs e)
+        private async void RefreshView_Refresh(object sender, EventArgs e)
         {
-            // GetStats is not awaited, so IsRefreshing is cleared as soon as the background task
-            // is queued, before any data arrives. Failures inside that task are logged there and
-            // never reach this catch.
-            try { GetStats(); refreshView.IsRefreshing = false; }
+            // GetStats is awaited, so IsRefreshing is cleared once the figures have been read.
+            // Failures inside that task are logged there and never reach this catch.
+            try { await GetStats(); refreshView.IsRefreshing = false; }
             catch (Exception ex) { Logs.LogException(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, ex); }
         }
         public async Task GetStats()

@@ -47,8 +47,7 @@ namespace Lornezo.Pages
                 };
 
                 // Rows: 0 advert, 1 title, 2 date bar with share and favourite buttons, 3 main
-                // image at a fixed 260, 4 summary, 5 HTML body. The gallery list is placed in row
-                // 6, which is not defined here.
+                // image at a fixed 260, 4 summary, 5 HTML body, 6 the gallery list.
                 Grid grid = new Grid
                 {
                     RowDefinitions = new RowDefinitionCollection
@@ -76,6 +75,10 @@ namespace Lornezo.Pages
                         new RowDefinition
                         {
                             Height = GridLength.Star
+                        },
+                        new RowDefinition
+                        {
+                            Height = GridLength.Auto
                         }
                     },
                     Margin = new Thickness(0, 0, 0, 0)
@@ -103,6 +106,7 @@ namespace Lornezo.Pages
                 // The handler reads topAds when a tap happens, not when it is attached, so a
                 // topAds set later is the one used.
                 gestureRecognizer2.Tapped += (EventHandler<TappedEventArgs>)((sender, e) => this.GoToAdsLink(this.topAds.link));
+                this.borderAdds.GestureRecognizers.Add(gestureRecognizer2);
                 this.borderAdds.Content = (View)this.webViewAdds;
                 Grid.SetRow((BindableObject)this.borderAdds, 0);
                 grid.Children.Add((IView)this.borderAdds);

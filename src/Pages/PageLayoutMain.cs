@@ -296,8 +296,7 @@ namespace Lornezo.Pages
         }
 
         /// <summary>
-        /// Scrolling starts each time the page is navigated to. StartHeaderScrolling adds the
-        /// Elapsed handler again on every call.
+        /// Scrolling starts each time the page is navigated to, and stops when it is left.
         /// </summary>
         protected override async void OnNavigatedTo(NavigatedToEventArgs args)
         {
@@ -315,6 +314,13 @@ namespace Lornezo.Pages
                     Logs.LogException(className, ex);
                 }
             }
+        }
+
+        protected override void OnNavigatedFrom(NavigatedFromEventArgs args)
+        {
+            // A hidden page neither scrolls nor refreshes its ticker.
+            timer.Stop();
+            base.OnNavigatedFrom(args);
         }
 
         /// <summary>
@@ -448,15 +454,17 @@ namespace Lornezo.Pages
                 {
                    // hLayout holds pairs, an Image at even index k and its Label at k + 1. With k
                    // = 2 * i, rate 0 uses children 0 and 1, and rate 1 uses children 2 and 3. This
-                   // assumes the rate list keeps the order and count it had on first build.
+                   // assumes the rate list keeps the order and count it had on first build. A pair
+                   // is rewritten when its text, as the first build writes it, has changed.
                    await MainThread.InvokeOnMainThreadAsync(new Action(() =>
                    {
                        int k = 0; 
                        for (int i = 0;i < rates.Count; i++)
                        {
                             var lbl = hLayout.Children[k + 1] as Label;
+                            string text = rates[i].Name + "\n" + rates[i].Price + "\n(" + rates[i].Percent + "%)";
 
-                            if (!lbl.Text.Contains(rates[i].Name))
+                            if (lbl.Text != text)
                             {
                                 var img = hLayout.Children[k] as Image;
 
@@ -469,7 +477,7 @@ namespace Lornezo.Pages
                                     img.Source = "up.png";
                                 }
 
-                                lbl.Text = rates[i].Name + "\n" + rates[i].Price + "\n(" + rates[i].Percent + ")";
+                                lbl.Text = text;
                             }
 
                             k = k + 2;
@@ -487,9 +495,10 @@ namespace Lornezo.Pages
                 MainThread.InvokeOnMainThreadAsync(new Action(() =>
                 {
                     // If the ticker is already built, nothing is added. This prevents a second set
-                    // of pairs when the page is shown again.
+                    // of pairs when the page is shown again; the next refresh may still run.
                     if(hLayout.Children.Count > 0)
                     {
+                        isRunning = false;
                         return;
                     }
 
@@ -560,6 +569,9 @@ namespace Lornezo.Pages
                 // in Timer_Elapsed.
                 timer.Interval = 4000;
                 timer.AutoReset = true;
+                // Taken off first, so the handler is on the timer once however often the page is
+                // shown.
+                timer.Elapsed -= Timer_Elapsed;
                 timer.Elapsed += Timer_Elapsed;
                 timer.Enabled = true;
                 timer.Start();

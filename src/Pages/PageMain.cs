@@ -834,8 +834,8 @@ namespace Lornezo.Pages {
                     return;
                 }
                 #endregion
-                // Blocks on the detail fetch.
-                var Content = service.GetArticleDetailsById(Article.Id).Result;
+                // Waits for the detail fetch off the main thread.
+                var Content = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
                 Content.IsFavorite = Article.IsFavorite;
                 PageNewsDetails tmp = new PageNewsDetails(Content);
                 INavigation nav = Application.Current.MainPage.Navigation;
@@ -850,7 +850,8 @@ namespace Lornezo.Pages {
                         }
                     } else {
                         // RemoveAll's count avoids an unneeded write when the article was not a
-                        // favourite. Article.IsFavorite is left unchanged on this path.
+                        // favourite.
+                        Article.IsFavorite = false;
                         if (readarticles.RemoveAll(a => a.Id == Article.Id) > 0) {
                             serviceFavorite.WriteFavorites(readarticles); 
                         }
@@ -880,7 +881,7 @@ namespace Lornezo.Pages {
                         ModelArticle Article = new ModelArticle();
                         Article.Id = HeadLine.Id;
                         Article.IsFavorite = HeadLine.IsFavorite;
-                        var Content = service.GetArticleDetailsById(Article.Id).Result;
+                        var Content = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
                         Content.IsFavorite = Article.IsFavorite;
                         // Fills the stub from the fetched details, so the favourite saved on close
                         // carries title, summary and date.
@@ -898,6 +899,7 @@ namespace Lornezo.Pages {
                                     HeadLine.IsFavorite = true;
                                 }
                             } else {
+                                HeadLine.IsFavorite = false;
                                 if (readarticles.RemoveAll(a => a.Id == Article.Id) > 0) {
                                     serviceFavorite.WriteFavorites(readarticles);
                                 }
@@ -921,7 +923,7 @@ namespace Lornezo.Pages {
                     #endregion
                     #region Galeri
                     case "Galeri": {
-                        var Content = serviceGallery.GetArticleDetailsById(HeadLine.Id).Result;
+                        var Content = await Task.Run(() => serviceGallery.GetArticleDetailsById(HeadLine.Id));
                         Content.IsFavorite = HeadLine.IsFavorite;
                         PageGalleryDetails tmp = new PageGalleryDetails(Content);
                         await Application.Current.MainPage.Navigation.PushAsync(tmp);

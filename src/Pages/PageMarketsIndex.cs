@@ -272,14 +272,14 @@ namespace Lornezo.Pages
         }
 
         /// <summary>
-        /// GetStats is not awaited, so IsRefreshing is cleared straight away and the spinner stops
-        /// before the data arrives; exceptions inside GetStats are caught there, not here.
+        /// GetStats is awaited, so the spinner stops once the data has been read; exceptions
+        /// inside GetStats are caught there, not here.
         /// </summary>
-        private void RefreshView_Refresh(object sender, EventArgs e)
+        private async void RefreshView_Refresh(object sender, EventArgs e)
         {
             try
             {
-                GetStats();
+                await GetStats();
                 refreshView.IsRefreshing = false;
             }
             catch (Exception Error)

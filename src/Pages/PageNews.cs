@@ -100,7 +100,7 @@ public class PageNews : PageLayoutMain
             {
                 AlignContent = FlexAlignContent.Center,
                 AlignItems = FlexAlignItems.Start,
-                Direction = FlexDirection.Column,
+                Direction = FlexDirection.Row,
                 JustifyContent = FlexJustify.End,
                 Wrap = FlexWrap.Wrap
             };
@@ -198,20 +198,20 @@ public class PageNews : PageLayoutMain
     }
 
     /// <summary>
-    /// Picks the loader from the category id, then clears the spinner at once. The loaders are not
-    /// awaited, so the spinner is cleared before they finish.
+    /// Picks the loader from the category id and awaits it, so the spinner is cleared once the
+    /// load has finished.
     /// </summary>
-    private void RefreshView_Refresh(object sender, EventArgs e)
+    private async void RefreshView_Refresh(object sender, EventArgs e)
     {
         try
         {
             if(CategoryId == "lastminute")
             {
-                GetLastMinutesList();
+                await GetLastMinutesList();
             }
             else
             {
-                GetNewsList();
+                await GetNewsList();
             }
             
             refreshView.IsRefreshing = false;
@@ -240,14 +240,14 @@ public class PageNews : PageLayoutMain
     }
 
     /// <summary>
-    /// Blocks on the detail request before pushing the page, so the tap waits until the article has
-    /// arrived.
+    /// Waits for the detail request off the main thread before pushing the page, so the page opens
+    /// once the article has arrived.
     /// </summary>
     public async Task GetNewsDetails(ModelArticle Article)
     {
         try
         {
-            PageNewsDetails pageDetails = new PageNewsDetails(service.GetArticleDetailsById(Article.Id).Result);
+            PageNewsDetails pageDetails = new PageNewsDetails(await Task.Run(() => service.GetArticleDetailsById(Article.Id)));
             await Application.Current.MainPage.Navigation.PushAsync(pageDetails);
         }
         catch(Exception ex)
@@ -276,7 +276,7 @@ public class PageNews : PageLayoutMain
             {
                 // With no cache, the server result is shown and cached directly. Refetched skips
                 // the background fetch, because the data is already fresh.
-                mainNews = service.GetArticlesByCategory(CategoryId).Result;
+                mainNews = await Task.Run(() => service.GetArticlesByCategory(CategoryId));
                 service.WriteArticlesToCache(mainNews, DataPath);
                 Refetched = true;
             }
@@ -318,7 +318,7 @@ public class PageNews : PageLayoutMain
             }
             else
             {
-                mainNews = service.GetArticlesLastMinute(0,20).Result;
+                mainNews = await Task.Run(() => service.GetArticlesLastMinute(0,20));
                 // Only a non-empty server result is cached or merged, so an empty response never
                 // overwrites an existing cache.
                 if(mainNews != null && mainNews.Any())
@@ -375,11 +375,11 @@ public class PageNews : PageLayoutMain
         try
         {
             // On the first load, or when either list is empty, everything is appended and becomes
-            // the new reference list.
+            // the new reference list; an empty result keeps the reference list it had.
             if (News.Count == 0 || tosearch.Count == 0)
             {
                 _Update_Atomic_(News);
-                tosearch = News.ToList();
+                if (News.Count > 0) tosearch = News.ToList();
             }
             else if (News[0].Id != tosearch[0].Id) 
             {

@@ -88,12 +88,13 @@ public class PageNewsAll : PageLayoutMain
 
     public async Task GetCategories()
     {
-        // Runs on a worker thread. Update then changes the bound CategoryList from that thread.
+        // Runs on a worker thread. Update changes the bound CategoryList, so it runs on the main
+        // thread.
         await Task.Factory.StartNew(() => {
             try
             {
                 List<ModelCategory> category = service.GetCategories().Result;
-                Update(category, CategoryList);
+                MainThread.BeginInvokeOnMainThread(() => Update(category, CategoryList));
             }
             catch (Exception ex)
             {
@@ -173,6 +174,8 @@ public class PageNewsAll : PageLayoutMain
             }
             else if (Categories.Count < ToUpdate.Count)
             {
+                // Fewer categories than shown: the list is rebuilt from the new result.
+                ToUpdate.Clear();
                 _Update_Atomic_(Categories, ToUpdate);
             }
             else

@@ -26,6 +26,10 @@ public class PageNewsDetails : ContentPage
     int percent = 100;
     public PageNewsDetails(ModelNews News)
     {
+        // The page is built once its comments have come, fetched off the main thread so it is
+        // never held.
+        MainThread.BeginInvokeOnMainThread(async () =>
+        {
         try
         {
             this.News = News;
@@ -33,7 +37,7 @@ public class PageNewsDetails : ContentPage
             // The story's comments, with the votes stored on this device merged in as
             // PageArticleDetails does: a vote from the last 4 minutes is not counted by the
             // server yet, so its change is added here.
-            comments = serviceComment.GetComments(News.Id, 0, 20).Result;
+            comments = await Task.Run(() => serviceComment.GetComments(News.Id, 0, 20));
             commentsStored = serviceCommentStored.ReadFavorites();
             foreach (ModelComment item in comments)
             {
@@ -422,15 +426,15 @@ public class PageNewsDetails : ContentPage
                 Text = "Gönder",
             };
             verticalstackLayout.Children.Add(btnSendComment);
-            btnSendComment.Clicked += (sender, args) =>
+            btnSendComment.Clicked += async (sender, args) =>
             {
                 // Every comment goes out under the fixed display name "Mobil kullanıcı", with an
-                // empty string for the last argument.
-                serviceComment.PostComment(News.Id, "Mobil kullanıcı", commentEditor.Text, "");
+                // empty string for the last argument; only a comment with text is sent.
+                if (string.IsNullOrWhiteSpace(commentEditor.Text) || !await serviceComment.PostComment(News.Id, "Mobil kullanıcı", commentEditor.Text, "")) return;
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    // The editor is cleared after posting, and the confirmation alert is shown
-                    // right after.
+                    // The editor is cleared once the post has succeeded, and the confirmation
+                    // alert is shown right after.
                     commentEditor.Text = commentEditor.Text = "";
                 });
                 Utils.ShowAllert("Yorumlarınız iletilmiştir.", "", "Tamam");
@@ -452,6 +456,7 @@ public class PageNewsDetails : ContentPage
             // with part of its layout or none at all.
             Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, ex);
         }
+        });
     }
     protected override void OnDisappearing()
     {
@@ -702,12 +707,12 @@ public class PageNewsDetails : ContentPage
             if (percent < 300)
             {
                 percent = percent + 10;
+                // The headline and summary are native labels outside the WebView, so their sizes
+                // are changed here in 2-point steps, in step with the article.
+                borderTitle.FontSize += 2;
+                borderSubTitle.FontSize += 2;
             }
             SetPercentage(webViewDetails, percent);
-            // The headline and summary are native labels outside the WebView, so their sizes are
-            // changed here in 2-point steps.
-            borderTitle.FontSize += 2;
-            borderSubTitle.FontSize += 2;
         }
         catch (Exception ex)
         {
@@ -722,10 +727,10 @@ public class PageNewsDetails : ContentPage
             if (percent > 10)
             {
                 percent = percent - 10;
+                borderTitle.FontSize -= 2;
+                borderSubTitle.FontSize -= 2;
             }
             SetPercentage(webViewDetails, percent);
-            borderTitle.FontSize -= 2;
-            borderSubTitle.FontSize -= 2;
         }
         catch (Exception ex)
         {

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
 using Lornezo.Engines;
 using Lornezo.Models;
 using Lornezo.Pages;
@@ -31,6 +32,14 @@ public class NewsJobTests : AppTest
         Assert.Contains("(down.png)  DOLAR", Go("sondakika"));
         string home = Go("anasayfa");
         Assert.Contains("(up.png)  BIST 100", home);
+
+        // Shown again, the page's ticker still takes its periodic refresh, which rewrites a changed rate.
+        var page = (PageLayoutMain)Current;
+        var ticker = (HorizontalStackLayout)typeof(PageLayoutMain).GetField("hLayout", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(page);
+        var rate = Phone.Loop.Invoke(() => ticker.Children.OfType<Label>().First());
+        string fresh = Phone.Loop.Invoke(() => rate.Text);
+        Phone.Act(() => { rate.Text = "BIST 100\n1\n(0%)"; typeof(PageLayoutMain).GetMethod("GetStocks", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(page, new object[] { true }); });
+        Assert.Equal(fresh, Phone.Loop.Invoke(() => rate.Text));
         Run("tap 1");
         Assert.IsType<PageMarkets>(Current);
     }
@@ -162,6 +171,14 @@ public class NewsJobTests : AppTest
         bool favourite = news.IsFavorite;
         Run("back");
         Assert.Equal(favourite, File.ReadAllText(AppFile("FavoriteArticles.txt")).Contains("\"n1\""));
+        // Taken back and given again on later visits, the favourite follows each time.
+        foreach (bool expected in new[] { !favourite, favourite })
+        {
+            TapItem("n1");
+            TapButton("d_favorite");
+            Run("back");
+            Assert.Equal(expected, File.ReadAllText(AppFile("FavoriteArticles.txt")).Contains("\"n1\""));
+        }
     }
 
     [Fact]

@@ -144,7 +144,7 @@ public class RuleTests : AppTest
     }
 
     [Fact]
-    public void AuthorLists_MergeById_AddingNewAndDroppingGone_ShownAuthorsTakeTheNewData()
+    public void ShownLists_MergeById_AddingNewAndDroppingGone_ShownAuthorsTakeTheNewData()
     {
         PageAuthors authors = null;
         PageAuthorsDaily daily = null;
@@ -170,5 +170,18 @@ public class RuleTests : AppTest
         Call(daily, "Update", newestDaily);
         Assert.Equal(new[] { "b", "c", "d" }, shown.Select(a => a.Id));
         Assert.Same(newestDaily[0], shown[0]);
+
+        // Categories are changed on the main thread only, and fewer of them rebuild the list.
+        PageNewsAll all = null;
+        Phone.Act(() => all = new PageNewsAll("Tüm Haberler"));
+        var categories = Field<ObservableCollection<ModelCategory>>(all, "CategoryList");
+        Phone.Loop.Invoke(() => { categories.Clear(); return true; });
+        var threads = new List<bool>();
+        categories.CollectionChanged += (s, e) => threads.Add(Phone.Loop.IsMainThread);
+        Call(all, "GetCategories");
+        Assert.Equal(new[] { TestData.MarketLine, "cat-b" }, categories.Select(c => c.Id));
+        Assert.Equal(new[] { true, true }, threads);
+        Call(all, "Update", new List<ModelCategory> { new() { Id = "cat-b" } }, categories);
+        Assert.Equal(new[] { "cat-b" }, categories.Select(c => c.Id));
     }
 }
