@@ -429,6 +429,12 @@ namespace Lornezo.Pages
         }
 
         /// <summary>
+        /// A rate's label text: name, price and percent on three lines. The build and the refresh
+        /// both write it, so a refresh can tell a changed rate by its text.
+        /// </summary>
+        private static string RateText(ModelRatesLine rate) => rate.Name + "\n" + rate.Price + "\n(" + rate.Percent + "%)";
+
+        /// <summary>
         /// With isUpdate false it builds the ticker once. With isUpdate true it rewrites the
         /// existing image/label pairs in place.
         /// </summary>
@@ -462,7 +468,7 @@ namespace Lornezo.Pages
                        for (int i = 0;i < rates.Count; i++)
                        {
                             var lbl = hLayout.Children[k + 1] as Label;
-                            string text = rates[i].Name + "\n" + rates[i].Price + "\n(" + rates[i].Percent + "%)";
+                            string text = RateText(rates[i]);
 
                             if (lbl.Text != text)
                             {
@@ -523,7 +529,7 @@ namespace Lornezo.Pages
 
                         var lbl = new Label()
                         {
-                            Text = rate.Name + "\n" + rate.Price + "\n(" + rate.Percent + "%)",
+                            Text = RateText(rate),
                             HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                             VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                             Margin = new Thickness(10, 3, 20, 3),
