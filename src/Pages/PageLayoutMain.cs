@@ -125,16 +125,15 @@ namespace Lornezo.Pages
 
                 timer = new System.Timers.Timer();
 
-                // The order of this list sets the bottom-bar columns from left to right. It is not
-                // tied to the numbers in the handler names.
+                // The order of this list sets the bottom-bar columns from left to right.
                 btnItems =
                 [
-                    new ButtonItems() { Title = "", Image = "d_anasayfa.png", Height = 56, Margin = new Thickness(10, 5, 0, 0), Function = btnItem1_Clicked },
-                    new ButtonItems() { Title = "TÜM HABERLER", Image = "d_menu.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnItem6_Clicked },
-                    new ButtonItems() { Title = "SON DAKİKA", Image = "d_sondakika3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnItem4_Clicked },
-                    new ButtonItems() { Title = "PİYASALAR", Image = "d_piyasalar3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnItem3_Clicked },
-                    new ButtonItems() { Title = "YAZARLAR", Image = "d_yazarlar3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnItem5_Clicked },
-                    new ButtonItems() { Title = "DÜNYA'M", Image = "d_dunyam3.png", Height = 40, Margin = new Thickness(10, 5, 10, 0), Function = btnItem2_Clicked }
+                    new ButtonItems() { Title = "", Image = "d_anasayfa.png", Height = 56, Margin = new Thickness(10, 5, 0, 0), Function = btnHome_Clicked },
+                    new ButtonItems() { Title = "TÜM HABERLER", Image = "d_menu.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnAllNews_Clicked },
+                    new ButtonItems() { Title = "SON DAKİKA", Image = "d_sondakika3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnLastMinute_Clicked },
+                    new ButtonItems() { Title = "PİYASALAR", Image = "d_piyasalar3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnMarkets_Clicked },
+                    new ButtonItems() { Title = "YAZARLAR", Image = "d_yazarlar3.png", Height = 40, Margin = new Thickness(10, 5, 0, 0), Function = btnAuthors_Clicked },
+                    new ButtonItems() { Title = "DÜNYA'M", Image = "d_dunyam3.png", Height = 40, Margin = new Thickness(10, 5, 10, 0), Function = btnMyWorld_Clicked }
                 ];
 
                 // Only row 3 is star-sized, so the content takes whatever height the auto rows
@@ -377,13 +376,13 @@ namespace Lornezo.Pages
                     return;
                 }
 
-                var ok = (elements[counter] as Image);
+                var target = elements[counter] as Image;
                 // Scroll position and animation must run on the main thread because the timer
                 // calls this from a pool thread. counter is incremented without waiting for that
                 // work.
                 MainThread.InvokeOnMainThreadAsync(new Action(() =>
                 {
-                    var point = headerScroll.GetScrollPositionForElement(ok, ScrollToPosition.Start);
+                    var point = headerScroll.GetScrollPositionForElement(target, ScrollToPosition.Start);
 
                     // On iOS the vertical offset is forced to 0 so the horizontal strip does not
                     // drift vertically.
@@ -602,7 +601,7 @@ namespace Lornezo.Pages
         /// Every bottom-bar handler navigates to an absolute Shell route without animation and does
         /// not wait for the navigation task.
         /// </summary>
-        private async void btnItem1_Clicked(object sender, EventArgs e)
+        private async void btnHome_Clicked(object sender, EventArgs e)
         {
             try
             { 
@@ -619,7 +618,7 @@ namespace Lornezo.Pages
             }
         }
 
-        private async void btnItem2_Clicked(object sender, EventArgs e)
+        private async void btnMyWorld_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -636,7 +635,7 @@ namespace Lornezo.Pages
             }
         }
 
-        private async void btnItem3_Clicked(object sender, EventArgs e)
+        private async void btnMarkets_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -653,7 +652,7 @@ namespace Lornezo.Pages
             }
         }
 
-        private async void btnItem4_Clicked(object sender, EventArgs e)
+        private async void btnLastMinute_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -670,7 +669,7 @@ namespace Lornezo.Pages
             }
         }
 
-        private async void btnItem5_Clicked(object sender, EventArgs e)
+        private async void btnAuthors_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -687,7 +686,7 @@ namespace Lornezo.Pages
             }
         }
 
-        private async void btnItem6_Clicked(object sender, EventArgs e)
+        private async void btnAllNews_Clicked(object sender, EventArgs e)
         {
             try
             {
