@@ -690,7 +690,7 @@ namespace Lornezo.Pages {
                 Coder.HorizontalTextAlignment = TextAlignment.Center;
                 Coder.FontSize = 10;
                 Coder.Margin = new Thickness(0, 10, 0, 20);
-                Coder.FontFamily = "Roboto";
+                Coder.FontFamily = Engines.Utils.ProgramFontName;
                 Main.Children.Add(Secondary);
                 Main.Children.Add(Coder);
                 #endregion
@@ -792,8 +792,8 @@ namespace Lornezo.Pages {
                 Article.Id = authorDaily.LastPost.Id;
                 Article.Title = authorDaily.LastPost.Title;
 
-                PageArticleDetails temp = new PageArticleDetails(Article, authorDaily.Id);
-                await Application.Current.MainPage.Navigation.PushAsync(temp);
+                PageArticleDetails page = new PageArticleDetails(Article, authorDaily.Id);
+                await Application.Current.MainPage.Navigation.PushAsync(page);
             } catch (Exception e) {
                 Engines.Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, e);
             }
@@ -837,11 +837,11 @@ namespace Lornezo.Pages {
                 // Waits for the detail fetch off the main thread.
                 var Content = await Task.Run(() => service.GetArticleDetailsById(Article.Id));
                 Content.IsFavorite = Article.IsFavorite;
-                PageNewsDetails tmp = new PageNewsDetails(Content);
+                PageNewsDetails page = new PageNewsDetails(Content);
                 INavigation nav = Application.Current.MainPage.Navigation;
                 // When the detail page closes, its favourite state is synced back. The list is
                 // written only when something actually changed.
-                tmp.OnClose +=  (object? sender, bool isFavorite) => {
+                page.OnClose +=  (object? sender, bool isFavorite) => {
                     if (isFavorite) {
                         if (!Article.IsFavorite) {
                             readarticles.Add(Article);
@@ -857,7 +857,7 @@ namespace Lornezo.Pages {
                         }
                     }
                 };
-                await nav.PushAsync(tmp);
+                await nav.PushAsync(page);
             } catch (Exception e) {
                 Engines.Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, e);
             }
@@ -888,9 +888,9 @@ namespace Lornezo.Pages {
                         Article.Title = Content.Title;
                         Article.Summary = Content.Summary;
                         Article.PublishDate = Content.PublishDate;
-                        PageNewsDetails tmp = new PageNewsDetails(Content);
+                        PageNewsDetails page = new PageNewsDetails(Content);
                         INavigation nav = Application.Current.MainPage.Navigation;
-                        tmp.OnClose += (object? sender, bool isFavorite) => {
+                        page.OnClose += (object? sender, bool isFavorite) => {
                             if (isFavorite) {
                                 if (!Article.IsFavorite) {
                                     readarticles.Add(Article);
@@ -905,7 +905,7 @@ namespace Lornezo.Pages {
                                 }
                             }
                         };
-                        await nav.PushAsync(tmp);
+                        await nav.PushAsync(page);
                         break;
                     }
                     #endregion
@@ -916,8 +916,8 @@ namespace Lornezo.Pages {
                         Article.Title = HeadLine.Title;
                         // An empty string is passed as the second PageArticleDetails argument,
                         // where GetAuthorArticle passes authorDaily.Id.
-                        PageArticleDetails temp = new PageArticleDetails(Article,"");
-                        await Application.Current.MainPage.Navigation.PushAsync(temp);
+                        PageArticleDetails page = new PageArticleDetails(Article,"");
+                        await Application.Current.MainPage.Navigation.PushAsync(page);
                         break;
                     }
                     #endregion
@@ -925,8 +925,8 @@ namespace Lornezo.Pages {
                     case "Galeri": {
                         var Content = await Task.Run(() => serviceGallery.GetArticleDetailsById(HeadLine.Id));
                         Content.IsFavorite = HeadLine.IsFavorite;
-                        PageGalleryDetails tmp = new PageGalleryDetails(Content);
-                        await Application.Current.MainPage.Navigation.PushAsync(tmp);
+                        PageGalleryDetails page = new PageGalleryDetails(Content);
+                        await Application.Current.MainPage.Navigation.PushAsync(page);
                         break;
                     }
                     #endregion 
@@ -1167,12 +1167,12 @@ namespace Lornezo.Pages {
                     // Blocks this worker thread for 10 seconds so the first page is shown before
                     // the extra page arrives.
                     Thread.Sleep(10000);
-                    var AnotherList = service.GetArticlesLastMinute(20,60).Result;
+                    var olderNews = service.GetArticlesLastMinute(20,60).Result;
 
                     MainThread.BeginInvokeOnMainThread(() => {
                         // Runs on the main thread because RemainingList1 is bound to the UI. End
                         // is the fetched count, so the range always fits the list.
-                        _Update_Atomic_(AnotherList, RemainingList1, 0, AnotherList.Count);
+                        AddItems(olderNews, RemainingList1, 0, olderNews.Count);
                     });
                 }
             } catch (Exception e) {
@@ -1237,7 +1237,7 @@ namespace Lornezo.Pages {
         /// does not clamp End; a call that passes an End above News.Count throws, and the throw is
         /// logged after the earlier items have already been added.
         /// </summary>
-        void _Update_Atomic_(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End) {
+        void AddItems(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End) {
             try {
                 for (int i = Start; i < End; i++) {
                     // The flag is set before Add, so the bound template sees the right favourite
@@ -1268,7 +1268,7 @@ namespace Lornezo.Pages {
                 if (Datas.Count < End) End = Datas.Count;
                 var Temp = new List<ModelArticle>();
                 if (ToUpdate.Count == 0) {
-                    _Update_Atomic_(Datas.ToList(), ToUpdate, Start, End);
+                    AddItems(Datas.ToList(), ToUpdate, Start, End);
                 } else {
                     // When the head Id is unchanged, nothing is inserted and only the favourite
                     // flags are refreshed.
@@ -1304,10 +1304,10 @@ namespace Lornezo.Pages {
         }
 
         /// <summary>
-        /// The headline counterpart of _Update_Atomic_. It has the same no-clamp rule, so End must
+        /// The headline counterpart of AddItems. It has the same no-clamp rule, so End must
         /// be at most News.Count.
         /// </summary>
-        void _UpdateHeadLine_Atomic_(List<ModelHeadLine> News, ObservableCollection<ModelHeadLine> ToUpdate, int Start, int End) {
+        void AddHeadLines(List<ModelHeadLine> News, ObservableCollection<ModelHeadLine> ToUpdate, int Start, int End) {
             try {
                 for (int i = Start; i < End; i++) {
                     News[i].IsFavorite = IsInFavorites(News[i].Id);
@@ -1329,7 +1329,7 @@ namespace Lornezo.Pages {
                 if (Datas.Count < End) End = Datas.Count;
                 var Temp = new List<ModelHeadLine>();
                 if (ToUpdate.Count == 0) {
-                    _UpdateHeadLine_Atomic_(Datas.ToList(), ToUpdate, Start, End);
+                    AddHeadLines(Datas.ToList(), ToUpdate, Start, End);
                 } else {
                     if (Datas[Start].Id != ToUpdate[0].Id) {
                         Temp.Add(Datas[Start]);
@@ -1369,8 +1369,8 @@ namespace Lornezo.Pages {
 
         async Task GotoCopyright() {
             try {
-                PageCopyright temp = new PageCopyright();
-                await Application.Current.MainPage.Navigation.PushAsync(temp);
+                PageCopyright page = new PageCopyright();
+                await Application.Current.MainPage.Navigation.PushAsync(page);
             } catch (Exception e) {
                 Engines.Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, e);
             }
@@ -1394,8 +1394,8 @@ namespace Lornezo.Pages {
 
         public async Task GotoTagOrContacts(string Title, bool TagOrContacts) {
             try {
-                PageTag temp = new PageTag(Title, TagOrContacts);
-                await Application.Current.MainPage.Navigation.PushAsync(temp);
+                PageTag page = new PageTag(Title, TagOrContacts);
+                await Application.Current.MainPage.Navigation.PushAsync(page);
             } catch (Exception e) {
                 Engines.Logs.LogException(MethodBase.GetCurrentMethod().DeclaringType.FullName, e);
             }

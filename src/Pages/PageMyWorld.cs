@@ -100,7 +100,7 @@ public class PageMyWorld : PageLayoutMain
                 VerticalOptions = LayoutOptions.Start
             };
 
-            DataTemplate CommentTemplateSection = new DataTemplate(() =>
+            DataTemplate articleTemplate = new DataTemplate(() =>
             {
                 Border BorderMain = new Border
                 {
@@ -184,7 +184,7 @@ public class PageMyWorld : PageLayoutMain
 
                 // ZIndex 10 keeps the button above the row content, so tapping it removes the
                 // article instead of opening it.
-                Border Saver = new Border
+                Border borderRemove = new Border
                 {
                     HeightRequest = 28,
                     WidthRequest = 28,                 
@@ -194,7 +194,7 @@ public class PageMyWorld : PageLayoutMain
                     ZIndex = 10
                 };
 
-                ImageButton CommentImage = new ImageButton
+                ImageButton imageButtonRemove = new ImageButton
                 {
                     Source = "d_favoriteblack.png",
                     Margin = new Thickness(0, -3, 5, 0),
@@ -203,16 +203,16 @@ public class PageMyWorld : PageLayoutMain
 
                 // The command parameter is bound to the item itself, so the removal button passes
                 // the article of its own row.
-                CommentImage.Command = new Command<ModelArticle>(clickedItem =>
+                imageButtonRemove.Command = new Command<ModelArticle>(clickedItem =>
                 {
                     SaveText(clickedItem);
                 });
-                Saver.Content = CommentImage;
+                borderRemove.Content = imageButtonRemove;
                 // Binding "." gives the whole ModelArticle as the parameter, not one of its
                 // properties.
-                CommentImage.SetBinding(ImageButton.CommandParameterProperty, ".");
-                Grid.SetRow(Saver, 2);
-                GridMainArticle.Children.Add(Saver);
+                imageButtonRemove.SetBinding(ImageButton.CommandParameterProperty, ".");
+                Grid.SetRow(borderRemove, 2);
+                GridMainArticle.Children.Add(borderRemove);
 
                 BoxView LineBlack = new BoxView
                 {
@@ -231,7 +231,7 @@ public class PageMyWorld : PageLayoutMain
 
 
 
-            BindableLayout.SetItemTemplate(Articles, CommentTemplateSection);
+            BindableLayout.SetItemTemplate(Articles, articleTemplate);
             BindableLayout.SetItemsSource(Articles, ArticleList);
             Grid.SetRow(Articles, 1);
             Container.Children.Add(Articles);
@@ -255,7 +255,7 @@ public class PageMyWorld : PageLayoutMain
 
 
             var htmlSource = new HtmlWebViewSource();
-            htmlSource.Html = "<html><body  style=\"text-align: justify; background-color:#E9E9E9\">" + html + "</body></html>";
+            htmlSource.Html = "<html><body  style=\"text-align: justify; background-color:#" + Utils.ColorBackGroundAllStr + "\">" + html + "</body></html>";
 
             // Disabled so the notice text cannot be scrolled or interacted with inside the page's
             // own scroll view.
@@ -459,10 +459,10 @@ public class PageMyWorld : PageLayoutMain
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         borderWarning.IsVisible = false;
-                        // Runs on the main thread because it changes the bound collection; Update2
+                        // Runs on the main thread because it changes the bound collection; ReplaceItems
                         // clears ArticleList and re-adds every favourite, so the reloaded list
                         // always matches the stored order exactly.
-                        Update2(readarticles, ArticleList, 0, readarticles.Count);
+                        ReplaceItems(readarticles, ArticleList, 0, readarticles.Count);
                     });
                 }
             }
@@ -481,7 +481,7 @@ public class PageMyWorld : PageLayoutMain
             // The item is removed from the displayed list and from readarticles before the file is
             // written, so the stored favourites match what is on screen. Remove uses instance
             // equality, so it relies on ArticleList and readarticles holding the same objects, as
-            // Update2 guarantees.
+            // ReplaceItems guarantees.
             ArticleList.Remove(News);
 
             readarticles.Remove(News);
@@ -509,7 +509,7 @@ public class PageMyWorld : PageLayoutMain
     /// Replaces ToUpdate with News[Start..End). End is exclusive and must not exceed News.Count, or
     /// the index throws and is logged after a partial fill.
     /// </summary>
-    void Update2(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End)
+    void ReplaceItems(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End)
     {
         try
         {
@@ -533,7 +533,7 @@ public class PageMyWorld : PageLayoutMain
     /// <summary>
     /// Appends News[Start..End) to ToUpdate without clearing it first, pausing 20 ms per item.
     /// </summary>
-    void _Update_Atomic_(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End)
+    void AddItems(List<ModelArticle> News, ObservableCollection<ModelArticle> ToUpdate, int Start, int End)
     {
         try
         {
@@ -559,7 +559,7 @@ public class PageMyWorld : PageLayoutMain
         {
             if (News.Count == 0 || tosearch.Count == 0)
             {
-                _Update_Atomic_(News, ToUpdate, 0, News.Count);
+                AddItems(News, ToUpdate, 0, News.Count);
                 tosearch = News.ToList<ModelArticle>();
             }
             else if (News[0].Id != tosearch[0].Id)
@@ -603,12 +603,12 @@ public class PageMyWorld : PageLayoutMain
     {
         // The sender's BindingContext is the article of the tapped row; any other context is
         // ignored.
-        var elem = ((View)sender)?.BindingContext as ModelArticle;
-        if (elem != null)
+        var article = ((View)sender)?.BindingContext as ModelArticle;
+        if (article != null)
         {
             // Discarding the task lets the tap return at once; errors are logged inside
             // GetArticleDetail.
-            _ = GetArticleDetail(elem);
+            _ = GetArticleDetail(article);
         }
     }
 

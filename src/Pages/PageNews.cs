@@ -62,7 +62,7 @@ public class PageNews : PageLayoutMain
                 VerticalOptions = LayoutOptions.Start
             };
 
-            var Grid1 = new Grid()
+            var pageGrid = new Grid()
             {
                 RowDefinitions =
                 {
@@ -92,7 +92,7 @@ public class PageNews : PageLayoutMain
                 
             borderAdds.Content = webViewAdds;
             Grid.SetRow(borderAdds, 0);
-            Grid1.Children.Add(borderAdds);
+            pageGrid.Children.Add(borderAdds);
 
             //data viewer for carousel
 
@@ -182,10 +182,10 @@ public class PageNews : PageLayoutMain
             });
             BindableLayout.SetItemTemplate(listView, template);
             Grid.SetRow(listView, 1);
-            Grid1.Children.Add(listView);
+            pageGrid.Children.Add(listView);
             // Pulling down reloads through the same path as the first navigation.
             refreshView.Refreshing += RefreshView_Refresh;
-            scrollView.Content = Grid1;
+            scrollView.Content = pageGrid;
             refreshView.Content = scrollView;
             PageTitle.Text = Utils.ToUpper(Title);
             PageMain.Children.Add(refreshView);
@@ -351,7 +351,7 @@ public class PageNews : PageLayoutMain
         }
     }
 
-    void _Update_Atomic_(List<ModelArticle> News)
+    void AddItems(List<ModelArticle> News)
     {
         try{
             foreach ( var item in News)
@@ -378,7 +378,7 @@ public class PageNews : PageLayoutMain
             // the new reference list; an empty result keeps the reference list it had.
             if (News.Count == 0 || tosearch.Count == 0)
             {
-                _Update_Atomic_(News);
+                AddItems(News);
                 if (News.Count > 0) tosearch = News.ToList();
             }
             else if (News[0].Id != tosearch[0].Id) 

@@ -38,7 +38,7 @@ public class PageNewsAll : PageLayoutMain
                 VerticalOptions = LayoutOptions.Start
             };
 
-            var col1 = new CollectionView()
+            var categoryView = new CollectionView()
             {
                 ItemsSource = CategoryList,
                 SelectionMode = SelectionMode.None,
@@ -73,7 +73,7 @@ public class PageNewsAll : PageLayoutMain
                     return border;
                 })
             };
-            scrollView.Content = col1;
+            scrollView.Content = categoryView;
             refreshView.Content = scrollView;
            
             PageMain.Children.Add(refreshView);
@@ -140,7 +140,7 @@ public class PageNewsAll : PageLayoutMain
         }
     }
 
-    void _Update_Atomic_(List<ModelCategory> Categories, ObservableCollection<ModelCategory> ToUpdate)
+    void AddItems(List<ModelCategory> Categories, ObservableCollection<ModelCategory> ToUpdate)
     {
         try
         {
@@ -169,14 +169,14 @@ public class PageNewsAll : PageLayoutMain
             }
             else if (ToUpdate.Count == 0)
             {
-                _Update_Atomic_(Categories, ToUpdate);
+                AddItems(Categories, ToUpdate);
                 tosearch = Categories.ToList();
             }
             else if (Categories.Count < ToUpdate.Count)
             {
                 // Fewer categories than shown: the list is rebuilt from the new result.
                 ToUpdate.Clear();
-                _Update_Atomic_(Categories, ToUpdate);
+                AddItems(Categories, ToUpdate);
             }
             else
             {
