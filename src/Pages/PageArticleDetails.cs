@@ -12,7 +12,7 @@ namespace Lornezo.Pages;
 public partial class PageArticleDetails : ContentPage
 {
     WebView webView;
-    Label labebTitle;
+    Label labelTitle;
 
     ModelNews News;
 
@@ -124,7 +124,7 @@ public partial class PageArticleDetails : ContentPage
                             TextColor = Colors.White
                         }.Row(0),
 
-                      (labebTitle =   new Label
+                      (labelTitle =   new Label
                         {
                             Margin=new Thickness(5, 10, 5, 0),
                             FontSize=18,
@@ -583,8 +583,8 @@ public partial class PageArticleDetails : ContentPage
     {
         try
         {
-            int new_Like = 0;
-            int new_DisLike = 0;
+            int likeChange = 0;
+            int dislikeChange = 0;
 
             if (Comment.IsLike == true)
             {
@@ -603,19 +603,19 @@ public partial class PageArticleDetails : ContentPage
                     Comment.DislikeCount--;
                     serviceCommentStored.RemoveFavorites(Comment.Id);
                     serviceComment.PostVoteDislikeDown(Comment.Id);
-                    new_DisLike--;
+                    dislikeChange--;
                 }
                 Comment.IsLike = true;
                 Comment.LikeCount++;
-                new_Like++;
+                likeChange++;
                 serviceCommentStored.AddFavorites(
                     new ModelStoredComment
                     {
                         CommentId = Comment.Id,
                         isLike = true,
                         isDislike = false,
-                        LikeCount= new_Like,
-                        DislikeCount=  new_DisLike,
+                        LikeCount= likeChange,
+                        DislikeCount=  dislikeChange,
                         Time= DateTime.Now
                         }
                     );
@@ -634,8 +634,8 @@ public partial class PageArticleDetails : ContentPage
     {
         try
         {
-            int new_Like = 0;
-            int new_DisLike = 0;
+            int likeChange = 0;
+            int dislikeChange = 0;
 
             if (Comment.IsDislike == true)
             {
@@ -652,18 +652,18 @@ public partial class PageArticleDetails : ContentPage
                     Comment.LikeCount--;
                     serviceCommentStored.RemoveFavorites(Comment.Id);
                     serviceComment.PostVoteLikeDown(Comment.Id);
-                    new_Like--;
+                    likeChange--;
                 }
                 Comment.IsDislike = true;
                 Comment.DislikeCount++;
-                new_DisLike++;
+                dislikeChange++;
                 serviceCommentStored.AddFavorites(new ModelStoredComment
                 {
                     CommentId = Comment.Id,
                     isLike = false,
                     isDislike = true,
-                    LikeCount= new_Like,
-                    DislikeCount =new_DisLike,
+                    LikeCount= likeChange,
+                    DislikeCount =dislikeChange,
                     Time =DateTime.Now
                 }
                     );
@@ -683,8 +683,8 @@ public partial class PageArticleDetails : ContentPage
     {
         try
         {
-            PageArticles PageCity = new(News.Author);
-            await Application.Current.MainPage.Navigation.PushAsync(PageCity);
+            PageArticles page = new(News.Author);
+            await Application.Current.MainPage.Navigation.PushAsync(page);
         }
         catch (Exception ex)
         {
@@ -747,7 +747,7 @@ public partial class PageArticleDetails : ContentPage
             if (percent < 300)
             {
                 percent += 10;
-                labebTitle.FontSize += 2;
+                labelTitle.FontSize += 2;
             }
 
             SetPercentage(webView, percent);
@@ -766,7 +766,7 @@ public partial class PageArticleDetails : ContentPage
             if (percent > 10)
             {
                 percent -= 10;
-                labebTitle.FontSize -= 2;
+                labelTitle.FontSize -= 2;
             }
 
             SetPercentage(webView, percent);

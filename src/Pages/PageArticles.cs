@@ -22,22 +22,22 @@ public class PageArticles : PageLayoutMain
         {
             this.Author = Author;
 
-            ScrollView scrV = new ScrollView
+            ScrollView scrollView = new ScrollView
             {
                 VerticalOptions = LayoutOptions.Start
             };
 
             DataTemplate Article = new DataTemplate(() =>
             {
-                var bor = new Border
+                var border = new Border
                 {
                     Margin = new Thickness(10, 2, 10, 2)
                 };
-                bor.SetBinding(Border.BackgroundColorProperty, "Color");
+                border.SetBinding(Border.BackgroundColorProperty, "Color");
 
-                var gest = new TapGestureRecognizer();
-                gest.Tapped += Article_Tapped;
-                bor.GestureRecognizers.Add(gest);
+                var tapGesture = new TapGestureRecognizer();
+                tapGesture.Tapped += Article_Tapped;
+                border.GestureRecognizers.Add(tapGesture);
 
                 var lblTitle = new Label
                 {
@@ -58,20 +58,20 @@ public class PageArticles : PageLayoutMain
                 };
                 lblDate.SetBinding(Label.TextProperty, nameof(ModelArticle.PublishDate));
 
-                bor.Content = new VerticalStackLayout { Children = { lblTitle, lblDate } };
-                return bor;
+                border.Content = new VerticalStackLayout { Children = { lblTitle, lblDate } };
+                return border;
             });
 
-            var scr = new VerticalStackLayout
+            var articlesLayout = new VerticalStackLayout
             {
                 Margin = new Thickness(0, 10, 0, 0)
             };
-            BindableLayout.SetItemTemplate(scr, Article);
-            BindableLayout.SetItemsSource(scr, ArticleList);
+            BindableLayout.SetItemTemplate(articlesLayout, Article);
+            BindableLayout.SetItemsSource(articlesLayout, ArticleList);
 
-            scrV.Content = scr;
+            scrollView.Content = articlesLayout;
             refreshView.Refreshing += RefreshView_Refresh;
-            refreshView.Content = scrV;
+            refreshView.Content = scrollView;
             PageTitle.Text = Utils.ToUpper(Author.Name);
             PageMain.Children.Add(refreshView);
             Content = Full;

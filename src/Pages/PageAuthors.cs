@@ -17,11 +17,11 @@ public class PageAuthors : PageLayoutMain
     {
         try
         {
-            ScrollView scrV = new ScrollView
+            ScrollView scrollView = new ScrollView
             {
                 VerticalOptions = LayoutOptions.Start
             };
-            var cknts = new VerticalStackLayout
+            var content = new VerticalStackLayout
             {
                 Margin = new Thickness(0, 10, 0, 0)
             };
@@ -30,15 +30,15 @@ public class PageAuthors : PageLayoutMain
             // 1.
             DataTemplate Author = new DataTemplate(() =>
             {
-                var bor = new Border
+                var border = new Border
                 {
                     Margin = new Thickness(10, 2, 10, 2)
                 };
-                var gest = new TapGestureRecognizer();
-                gest.Tapped += Author_Tapped;
+                var tapGesture = new TapGestureRecognizer();
+                tapGesture.Tapped += Author_Tapped;
 
-                bor.GestureRecognizers.Add(gest);
-                var grd = new Grid
+                border.GestureRecognizers.Add(tapGesture);
+                var grid = new Grid
                 {
                     Margin = new Thickness(12, 5, 0, 5),
                     ColumnSpacing = 25,
@@ -71,7 +71,7 @@ public class PageAuthors : PageLayoutMain
                 Grid.SetRowSpan(img, 4);
                 Grid.SetColumn(img, 0);
                 Grid.SetRow(img, 0);
-                grd.Children.Add(img);
+                grid.Children.Add(img);
 
                 var lblName = new Label
                 {
@@ -88,7 +88,7 @@ public class PageAuthors : PageLayoutMain
                 lblName.SetBinding(Label.TextProperty, nameof(ModelAuthor.Name));
                 Grid.SetColumn(lblName, 1);
                 Grid.SetRow(lblName, 0);
-                grd.Children.Add(lblName);
+                grid.Children.Add(lblName);
 
                 var lblEmail = new Label
                 {
@@ -100,7 +100,7 @@ public class PageAuthors : PageLayoutMain
                 lblEmail.SetBinding(Label.TextProperty, nameof(ModelAuthor.Email));
                 Grid.SetColumn(lblEmail, 1);
                 Grid.SetRow(lblEmail, 1);
-                grd.Children.Add(lblEmail);
+                grid.Children.Add(lblEmail);
 
                 var line = new BoxView
                 {
@@ -110,7 +110,7 @@ public class PageAuthors : PageLayoutMain
                 };
                 Grid.SetColumn(line, 1);
                 Grid.SetRow(line, 2);
-                grd.Children.Add(line);
+                grid.Children.Add(line);
 
                 var lblPost = new Label
                 {
@@ -126,24 +126,24 @@ public class PageAuthors : PageLayoutMain
                 lblPost.SetBinding(Label.TextProperty, "LastPost.Title");
                 Grid.SetColumn(lblPost, 1);
                 Grid.SetRow(lblPost, 3);
-                grd.Children.Add(lblPost);
+                grid.Children.Add(lblPost);
 
-                bor.Content = grd;
-                return bor;})
+                border.Content = grid;
+                return border;})
             ;
 
-            var scr = new VerticalStackLayout
+            var authorsLayout = new VerticalStackLayout
             {
                 Margin = new Thickness(0, 10, 0, 0)
             };
 
             // The template must be set before the items source, so that items are created with it
             // rather than with the default view.
-            BindableLayout.SetItemTemplate(scr, Author);
+            BindableLayout.SetItemTemplate(authorsLayout, Author);
 
-            BindableLayout.SetItemsSource(scr, AuthorList);
+            BindableLayout.SetItemsSource(authorsLayout, AuthorList);
 
-            var grd1 = new Grid
+            var buttonGrid = new Grid
             {
                 Margin = new Thickness(10,10,10,20),
                 ColumnDefinitions = new ColumnDefinitionCollection{
@@ -151,7 +151,7 @@ public class PageAuthors : PageLayoutMain
                     new ColumnDefinition(){Width= new GridLength(1,GridUnitType.Star)}
                 }
             };
-            var btn1 = new Button()
+            var dailyAuthors = new Button()
             {
                 FontAttributes=FontAttributes.Bold,
                 BackgroundColor = Utils.ColorFontBlack,
@@ -162,9 +162,9 @@ public class PageAuthors : PageLayoutMain
                 FontSize=16,
                 Text = "Günün Yazarları"
             };
-            btn1.Clicked += btnLeft_Clicked;
+            dailyAuthors.Clicked += btnLeft_Clicked;
 
-            var btn2 = new Button()
+            var allAuthors = new Button()
             {
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Colors.White,
@@ -177,21 +177,21 @@ public class PageAuthors : PageLayoutMain
                 BorderColor = Utils.ColorFontBlack,
                 BorderWidth=1
             };
-            btn2.Clicked += btnRight_Clicked;
+            allAuthors.Clicked += btnRight_Clicked;
 
-            Grid.SetColumn(btn1, 0);
-            grd1.Children.Add(btn1);
-            Grid.SetColumn(btn2, 1);
-            grd1.Children.Add(btn2);
+            Grid.SetColumn(dailyAuthors, 0);
+            buttonGrid.Children.Add(dailyAuthors);
+            Grid.SetColumn(allAuthors, 1);
+            buttonGrid.Children.Add(allAuthors);
 
 
-            cknts.Add(grd1);
-            cknts.Add(scr);
-            scrV.Content = cknts;
+            content.Add(buttonGrid);
+            content.Add(authorsLayout);
+            scrollView.Content = content;
             // Data is loaded only through this handler, so the list stays empty until a refresh is
             // triggered.
             refreshView.Refreshing += RefreshView_Refresh;
-            refreshView.Content = scrV;
+            refreshView.Content = scrollView;
 
             PageTitle.Text = Utils.ToUpper(Title);
 
@@ -282,8 +282,8 @@ public class PageAuthors : PageLayoutMain
             // back once PushAsync completes, which is when navigation finishes, not when the page
             // is closed.
             author.Color = Utils.ColorArticletListItemsRead;
-            PageArticles art = new PageArticles(author);
-            await Application.Current.MainPage.Navigation.PushAsync(art);
+            PageArticles page = new PageArticles(author);
+            await Application.Current.MainPage.Navigation.PushAsync(page);
             author.Color = Utils.ColorBackGroundAll;
         }
         catch (Exception ex)
@@ -346,14 +346,14 @@ public class PageAuthors : PageLayoutMain
             foreach (var item in Authors)
             {
                 bool isrepeat = false;
-                foreach (var ok in tosearch)
+                foreach (var previous in tosearch)
                 {
-                    if (item.Id == ok.Id)
+                    if (item.Id == previous.Id)
                     {
                         isrepeat = true;
                         // Removing from the list being enumerated is allowed only because the loop
                         // breaks right after. This also keeps an Id from matching twice.
-                        tosearch.Remove(ok);
+                        tosearch.Remove(previous);
                         int shown = AuthorList.IndexOf(AuthorList.FirstOrDefault(a => a.Id == item.Id));
                         if (shown >= 0) AuthorList[shown] = item;
                         break;

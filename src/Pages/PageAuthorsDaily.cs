@@ -52,7 +52,7 @@ namespace Lornezo.Pages
                     var tapGestureRecognizer = new TapGestureRecognizer();
                     // Each templated item gets its own recognizer, so the tapped item is known
                     // from the sender.
-                    tapGestureRecognizer.Tapped += to;
+                    tapGestureRecognizer.Tapped += Author_Tapped;
                     border.GestureRecognizers.Add(tapGestureRecognizer);
 
                     Grid grid = new()
@@ -95,7 +95,7 @@ namespace Lornezo.Pages
                     Grid.SetRow(image, 0);
                     grid.Children.Add(image);
 
-                    Label NAME = new()
+                    Label name = new()
                     {
                         Margin = new Thickness(0, 30, 0, 0),
                         FontSize = 17,
@@ -107,10 +107,10 @@ namespace Lornezo.Pages
                         MaxLines = 2,
                         FontFamily = Utils.ProgramFontName
                     };
-                    NAME.SetBinding(Label.TextProperty, "Name");
-                    Grid.SetColumn(NAME, 1);
-                    Grid.SetRow(NAME, 0);
-                    grid.Children.Add(NAME);
+                    name.SetBinding(Label.TextProperty, "Name");
+                    Grid.SetColumn(name, 1);
+                    Grid.SetRow(name, 0);
+                    grid.Children.Add(name);
 
                     Label mail = new()
                     {
@@ -164,7 +164,7 @@ namespace Lornezo.Pages
                 // in place rather than replacing it.
                 BindableLayout.SetItemsSource(authorsLayout, AuthorList);
 
-                Grid grids = new()
+                Grid buttonGrid = new()
                 {
                     Margin = new Thickness(10, 10, 10, 20),
                     ColumnDefinitions =
@@ -174,7 +174,7 @@ namespace Lornezo.Pages
                     ]
                 };
 
-                Button allAuthors = new Button
+                Button dailyAuthors = new Button
                 {
                     BackgroundColor = Colors.White,
                     FontAttributes = FontAttributes.Bold,
@@ -189,11 +189,11 @@ namespace Lornezo.Pages
                 };
                 // The route starting with /// is absolute, so Shell switches to that route.
                 // Animation is off.
-                allAuthors.Clicked += btnLeft_Clicked;
-                Grid.SetColumn(allAuthors, 0);
-                grids.Children.Add(allAuthors);
+                dailyAuthors.Clicked += btnLeft_Clicked;
+                Grid.SetColumn(dailyAuthors, 0);
+                buttonGrid.Children.Add(dailyAuthors);
 
-                Button dailyAuthors = new Button
+                Button allAuthors = new Button
                 {
                     BackgroundColor = Utils.ColorFontBlack,
                     FontAttributes = FontAttributes.Bold,
@@ -205,11 +205,11 @@ namespace Lornezo.Pages
                     Text = "Tüm Yazarlar",
                 };
                 // Goes to the route for all columnists.
-                dailyAuthors.Clicked += btnRight_Clicked;
-                Grid.SetColumn(dailyAuthors, 1);
-                grids.Children.Add(dailyAuthors);
+                allAuthors.Clicked += btnRight_Clicked;
+                Grid.SetColumn(allAuthors, 1);
+                buttonGrid.Children.Add(allAuthors);
 
-                verticalStackLayout.Children.Add(grids);
+                verticalStackLayout.Children.Add(buttonGrid);
                 verticalStackLayout.Children.Add(authorsLayout);
                 scrollView.Content = verticalStackLayout;
 
@@ -302,8 +302,8 @@ namespace Lornezo.Pages
                 // The detail page gets the id and title of the author's latest post plus the
                 // author Id. If LastPost is null the resulting exception is caught and logged, and
                 // there is no navigation.
-                PageArticleDetails i = new(new ModelArticle { Id = author.LastPost.Id, Title = author.LastPost.Title }, author.Id);
-                await Application.Current.MainPage.Navigation.PushAsync(i);
+                PageArticleDetails page = new(new ModelArticle { Id = author.LastPost.Id, Title = author.LastPost.Title }, author.Id);
+                await Application.Current.MainPage.Navigation.PushAsync(page);
             }
             catch (Exception ex)
             {
@@ -346,13 +346,13 @@ namespace Lornezo.Pages
 
                     foreach (ModelAuthorDaily author in Authors)
                     {
-                        bool check = false;
+                        bool found = false;
 
                         foreach (ModelAuthorDaily search in tosearch)
                         {
                             if (author.Id == search.Id)
                             {
-                                check = true;
+                                found = true;
                                 // Removing from tosearch while iterating it is allowed only
                                 // because the break follows at once. Without the break the
                                 // enumerator would throw.
@@ -366,7 +366,7 @@ namespace Lornezo.Pages
 
                         // An Id already matched was taken out of tosearch, so a duplicate Id in
                         // Authors is treated as new and added again.
-                        if (!check)
+                        if (!found)
                         {
                             toadd.Add(author);
                         }
@@ -395,7 +395,7 @@ namespace Lornezo.Pages
                 Logs.LogException(MethodInfo.GetCurrentMethod().DeclaringType.FullName, ex);
             }
         }
-        private void to(object sender, TappedEventArgs e)
+        private void Author_Tapped(object sender, TappedEventArgs e)
         {
             try
             {

@@ -36,25 +36,25 @@ namespace Lornezo.Pages
                             // replies with no stored vote still show Like and Dislike.
                             Item.LikeCount = Item.Like;
                             Item.DislikeCount = Item.Dislike;
-                            var c = serviceCommentStored.IsInFavorites(commentsStored, Item.Id);
-                            if (c != null)
+                            var itemStored = serviceCommentStored.IsInFavorites(commentsStored, Item.Id);
+                            if (itemStored != null)
                             {
-                                Item.IsDislike = c.isDislike;
-                                Item.isLike = c.isLike;
+                                Item.IsDislike = itemStored.isDislike;
+                                Item.isLike = itemStored.isLike;
                                 // Stored votes only add to the server counts while younger than 4
                                 // minutes: the check needs zero days, zero hours and under 4
                                 // minutes, so a vote stored 3m59s ago is added and one from 4m00s
                                 // on is not, on the assumption that the server counts have caught
                                 // up by then.
-                                var Diff = DateTime.Now - c.Time;
-                                if (Diff.Days == 0 && Diff.Hours == 0 && Diff.Minutes < 4)
+                                var Difference = DateTime.Now - itemStored.Time;
+                                if (Difference.Days == 0 && Difference.Hours == 0 && Difference.Minutes < 4)
                                 {
                                     // The stored LikeCount and DislikeCount are deltas, not
                                     // totals: +1 for a new vote and -1 for a vote moved away, so
                                     // switching from dislike to like stores Like=+1, Dislike=-1
                                     // and a server 10/5 shows as 11/4.
-                                    Item.LikeCount = Item.LikeCount + c.LikeCount;
-                                    Item.DislikeCount = Item.DislikeCount + c.DislikeCount;
+                                    Item.LikeCount = Item.LikeCount + itemStored.LikeCount;
+                                    Item.DislikeCount = Item.DislikeCount + itemStored.DislikeCount;
                                 }
                             }
                         }
@@ -376,8 +376,8 @@ namespace Lornezo.Pages
         {
             try
             {
-                int like = 0;
-                int dislilke = 0;
+                int likeChange = 0;
+                int dislikeChange = 0;
                 // Withdrawing a like stores nothing, so after this the reply shows plain server
                 // counts and no highlighted thumb.
                 if (Comment.IsLike)
@@ -397,20 +397,20 @@ namespace Lornezo.Pages
                         serviceComment.PostVoteDislikeDown(Comment.Id);
                         // Records the dislike withdrawn in this tap so the stored delta can undo
                         // it while the server count still includes it.
-                        dislilke--;
+                        dislikeChange--;
                     }
                     Comment.IsLike = true;
                     Comment.LikeCount++;
-                    // like and dislilke start at 0 on each tap, so the stored delta never exceeds
-                    // one vote each way.
-                    like++;
+                    // likeChange and dislikeChange start at 0 on each tap, so the stored delta never
+                    // exceeds one vote each way.
+                    likeChange++;
                     serviceCommentStored.AddFavorites(new ModelStoredComment
                     {
                         CommentId = Comment.Id,
                         isLike = true,
                         isDislike = false,
-                        LikeCount = like,
-                        DislikeCount = dislilke,
+                        LikeCount = likeChange,
+                        DislikeCount = dislikeChange,
                         Time = DateTime.Now
                     });
                     serviceComment.PostVoteLikeUp(Comment.Id);
@@ -429,8 +429,8 @@ namespace Lornezo.Pages
         {
             try
             {
-                int like = 0;
-                int dislilke = 0;
+                int likeChange = 0;
+                int dislikeChange = 0;
                 if (Comment.IsDislike)
                 {
                     Comment.IsDislike = false;
@@ -448,18 +448,18 @@ namespace Lornezo.Pages
                         serviceComment.PostVoteLikeDown(Comment.Id);
                         // Records the like withdrawn in this tap as a -1 delta stored with the new
                         // dislike.
-                        like--;
+                        likeChange--;
                     }
                     Comment.IsDislike = true;
                     Comment.DislikeCount++;
-                    dislilke++;
+                    dislikeChange++;
                     serviceCommentStored.AddFavorites(new ModelStoredComment
                     {
                         CommentId = Comment.Id,
                         isLike = false,
                         isDislike = true,
-                        LikeCount = like,
-                        DislikeCount = dislilke,
+                        LikeCount = likeChange,
+                        DislikeCount = dislikeChange,
                         Time = DateTime.Now
                     });
                     serviceComment.PostVoteDislikeUp(Comment.Id);

@@ -16,8 +16,8 @@ public class PageNewsDetails : ContentPage
     ServiceCommentStored serviceCommentStored = new ServiceCommentStored();
     private bool DisableClick = false;
     List<ModelArticle> readarticles;
-    Label borderTitle;
-    Label borderSubTitle;
+    Label labelTitle;
+    Label labelSubTitle;
     ModelNews News;
     List<ModelComment> comments;
     List<ModelStoredComment> commentsStored;
@@ -93,7 +93,7 @@ public class PageNewsDetails : ContentPage
             borderAdds.Content = webViewAdds;
             Grid.SetRow(borderAdds, 0);
             grid.Children.Add(borderAdds);
-            borderTitle = new()
+            labelTitle = new()
             {
                 Margin = new Thickness(5, 8, 5, 5),//Title
                 FontSize = 30,
@@ -105,36 +105,36 @@ public class PageNewsDetails : ContentPage
                 FontFamily = Utils.ProgramFontName,
                 TextColor = Utils.ColorFontBlack
             };
-            Grid.SetRow(borderTitle, 1);
-            grid.Children.Add(borderTitle);
+            Grid.SetRow(labelTitle, 1);
+            grid.Children.Add(labelTitle);
             var date = new Border { Content = new Label { Margin = new Thickness(5, 10, 0, 5), FontSize = 15, HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center, MaxLines = 2, Text = News.PublishDate, FontFamily = Utils.ProgramFontName }, Background = Utils.ColorBackGroundPageTitle, Stroke = Utils.ColorBackGroundPageTitle, StrokeThickness = 1 };
             Grid.SetRow(date, 2);
             grid.Children.Add(date);
             // The four toolbar buttons share row 2 with the date and are all end-aligned. Their
             // right margins of 150, 100, 50 and 5 place them side by side, so changing one margin
             // can make buttons overlap.
-            Border buttonLessP = new Border { HeightRequest = 32, WidthRequest = 32, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, StrokeThickness = 0, Margin = new Thickness(0, 00, 150, 0) };
-            ImageButton imageButtonLessP = new() { Source = "d_plus2.png", Margin = new Thickness(0, 5, 5, 0) };
-            imageButtonLessP.Command = new Microsoft.Maui.Controls.Command<ModelNews>((clickedItem) =>
+            Border buttonPlus = new Border { HeightRequest = 32, WidthRequest = 32, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, StrokeThickness = 0, Margin = new Thickness(0, 00, 150, 0) };
+            ImageButton imageButtonPlus = new() { Source = "d_plus2.png", Margin = new Thickness(0, 5, 5, 0) };
+            imageButtonPlus.Command = new Microsoft.Maui.Controls.Command<ModelNews>((clickedItem) =>
             {
                 ButtonPlus_Clicked();
             });
             // The click handlers ignore the command parameter. This binding only passes the page's
             // BindingContext along.
-            imageButtonLessP.SetBinding(ImageButton.CommandParameterProperty, ".");
-            buttonLessP.Content = imageButtonLessP;
-            Grid.SetRow(buttonLessP, 2);
-            grid.Children.Add(buttonLessP);
-            Border buttonPlusP = new Border { HeightRequest = 32, WidthRequest = 32, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, StrokeThickness = 0, Margin = new Thickness(0, 00, 100, 0) };
-            ImageButton imageButtonMoreP = new() { Source = "d_minus2.png", Margin = new Thickness(0, 5, 5, 0) };
-            imageButtonMoreP.Command = new Microsoft.Maui.Controls.Command<ModelNews>((clickedItem) =>
+            imageButtonPlus.SetBinding(ImageButton.CommandParameterProperty, ".");
+            buttonPlus.Content = imageButtonPlus;
+            Grid.SetRow(buttonPlus, 2);
+            grid.Children.Add(buttonPlus);
+            Border buttonMinus = new Border { HeightRequest = 32, WidthRequest = 32, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, StrokeThickness = 0, Margin = new Thickness(0, 00, 100, 0) };
+            ImageButton imageButtonMinus = new() { Source = "d_minus2.png", Margin = new Thickness(0, 5, 5, 0) };
+            imageButtonMinus.Command = new Microsoft.Maui.Controls.Command<ModelNews>((clickedItem) =>
             {
                 ButtonMinus_Clicked();
             });
-            imageButtonMoreP.SetBinding(ImageButton.CommandParameterProperty, ".");
-            buttonPlusP.Content = imageButtonMoreP;
-            Grid.SetRow(buttonPlusP, 2);
-            grid.Children.Add(buttonPlusP);
+            imageButtonMinus.SetBinding(ImageButton.CommandParameterProperty, ".");
+            buttonMinus.Content = imageButtonMinus;
+            Grid.SetRow(buttonMinus, 2);
+            grid.Children.Add(buttonMinus);
             Border buttonShare = new Border { HeightRequest = 32, WidthRequest = 32, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, StrokeThickness = 0, Margin = new Thickness(0, 0, 50, 0) };
             ImageButton imageButtonShare = new() { Source = "d_share.png", Margin = new Thickness(0, 5, 5, 0) };
             imageButtonShare.Command = new Microsoft.Maui.Controls.Command<ModelNews>((clickedItem) =>
@@ -171,7 +171,7 @@ public class PageNewsDetails : ContentPage
             Image image = new() { Aspect = Aspect.Fill, Source = News.ImageL.Url };
             Grid.SetRow(image, 3);
             grid.Children.Add(image);   //img
-            borderSubTitle = new()
+            labelSubTitle = new()
             {
                 Margin = new Thickness(5, 8, 5, 5),//Title
                 FontSize = 20,
@@ -183,8 +183,8 @@ public class PageNewsDetails : ContentPage
                 FontFamily = Utils.ProgramFontName,
                 TextColor = Utils.ColorFontBlack
             };
-            Grid.SetRow(borderSubTitle, 4);
-            grid.Children.Add(borderSubTitle);
+            Grid.SetRow(labelSubTitle, 4);
+            grid.Children.Add(labelSubTitle);
             webViewDetails = new WebView
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,//stackadds
@@ -605,8 +605,8 @@ public class PageNewsDetails : ContentPage
     {
         try
         {
-            int upP = 0;
-            int downN = 0;
+            int likeChange = 0;
+            int dislikeChange = 0;
             // A like and a dislike from this reader exclude each other. Tapping like again takes
             // the like back. Tapping like while disliked first withdraws the dislike on the server
             // and in local storage, then adds the like.
@@ -627,11 +627,11 @@ public class PageNewsDetails : ContentPage
                     Comment.DislikeCount -= 1;
                     serviceCommentStored.RemoveFavorites(Comment.Id);
                     serviceComment.PostVoteDislikeDown(Comment.Id);
-                    downN -= 1;
+                    dislikeChange -= 1;
                 }
                 Comment.IsLike = true;
                 Comment.LikeCount += 1;
-                upP += 1;
+                likeChange += 1;
                 // The stored record holds the change this tap made, not the totals. Switching from
                 // dislike to like stores LikeCount 1 and DislikeCount -1, while a fresh like
                 // stores 1 and 0.
@@ -640,8 +640,8 @@ public class PageNewsDetails : ContentPage
                     CommentId = Comment.Id,
                     isLike = true,
                     isDislike = false,
-                    LikeCount = upP,
-                    DislikeCount = downN,
+                    LikeCount = likeChange,
+                    DislikeCount = dislikeChange,
                     Time = DateTime.Now
                 });
                 serviceComment.PostVoteLikeUp(Comment.Id);
@@ -656,8 +656,8 @@ public class PageNewsDetails : ContentPage
     {
         try
         {
-            int upP = 0;
-            int downN = 0;
+            int likeChange = 0;
+            int dislikeChange = 0;
             // This mirrors the like handler with the roles swapped. Switching from like to dislike
             // stores LikeCount -1 and DislikeCount 1.
             if (Comment.IsDislike == true)
@@ -675,18 +675,18 @@ public class PageNewsDetails : ContentPage
                     Comment.LikeCount -= 1;
                     serviceCommentStored.RemoveFavorites(Comment.Id);
                     serviceComment.PostVoteLikeDown(Comment.Id);
-                    upP -= 1;
+                    likeChange -= 1;
                 }
                 Comment.IsDislike = true;
                 Comment.DislikeCount += 1;
-                downN += 1;
+                dislikeChange += 1;
                 serviceCommentStored.AddFavorites(new ModelStoredComment
                 {
                     CommentId = Comment.Id,
                     isLike = false,
                     isDislike = true,
-                    LikeCount = upP,
-                    DislikeCount = downN,
+                    LikeCount = likeChange,
+                    DislikeCount = dislikeChange,
                     Time = DateTime.Now
                 });
                 serviceComment.PostVoteDislikeUp(Comment.Id);
@@ -709,8 +709,8 @@ public class PageNewsDetails : ContentPage
                 percent = percent + 10;
                 // The headline and summary are native labels outside the WebView, so their sizes
                 // are changed here in 2-point steps, in step with the article.
-                borderTitle.FontSize += 2;
-                borderSubTitle.FontSize += 2;
+                labelTitle.FontSize += 2;
+                labelSubTitle.FontSize += 2;
             }
             SetPercentage(webViewDetails, percent);
         }
@@ -727,8 +727,8 @@ public class PageNewsDetails : ContentPage
             if (percent > 10)
             {
                 percent = percent - 10;
-                borderTitle.FontSize -= 2;
-                borderSubTitle.FontSize -= 2;
+                labelTitle.FontSize -= 2;
+                labelSubTitle.FontSize -= 2;
             }
             SetPercentage(webViewDetails, percent);
         }

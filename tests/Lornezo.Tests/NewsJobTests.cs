@@ -147,7 +147,7 @@ public class NewsJobTests : AppTest
         foreach (var text in new[] { "Başlık n1", DateTime.Now.Year.ToString(), "Özet n1", "Gövde n1", "Yorum c1", "Yorum c3" })
             Assert.Contains(text, screen);
 
-        var title = Field<Label>(page, "borderTitle");
+        var title = Field<Label>(page, "labelTitle");
         TapButton("d_plus2");
         Assert.Equal(32, Phone.Loop.Invoke(() => title.FontSize));
         TapButton("d_minus2");
