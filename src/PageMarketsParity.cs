@@ -64,7 +64,7 @@ namespace Lornezo
                 VerticalStackLayout CollView = new VerticalStackLayout { Margin = new Thickness(5, 15, 0, 0) };
                 // The template is called once per item, so each row builds its own grid and
                 // labels.
-                DataTemplate dt = new DataTemplate(() =>
+                DataTemplate dataTemplate = new DataTemplate(() =>
                 {
                     Grid grid = new Grid
                     {
@@ -117,7 +117,7 @@ namespace Lornezo
                 // collection instance that GetStats later clears and refills, so the field must
                 // never be replaced by a new collection.
                 BindableLayout.SetItemsSource(CollView, ToBind);
-                BindableLayout.SetItemTemplate(CollView, dt);
+                BindableLayout.SetItemTemplate(CollView, dataTemplate);
                 layout.Children.Add(CollView);
             }
             catch (Exception ex) { Logs.LogException(ex); }
@@ -252,7 +252,7 @@ namespace Lornezo
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
                             // A null result leaves the previous gold rows in place.
-                            if (Stats != null && Stats != null)
+                            if (Stats != null)
                             {
                                 Gold.Clear();
                                 foreach (var itm in Stats) { Gold.Add(itm); }
@@ -265,7 +265,7 @@ namespace Lornezo
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
                             // A null result leaves the previous commodity rows in place.
-                            if (Stats != null && Stats != null)
+                            if (Stats != null)
                             {
                                 Emtia.Clear();
                                 foreach (var itm in Stats) { Emtia.Add(itm); }

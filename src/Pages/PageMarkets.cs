@@ -46,7 +46,7 @@ namespace Lornezo.Pages
                 // OnNavigatedTo, starts a load.
                 refreshView.Refreshing += RefreshView_Refresh;
                 ScrollView scrollView = new ScrollView { VerticalOptions = LayoutOptions.Start };
-                StackLayout Con1 = new StackLayout();
+                StackLayout content = new StackLayout();
 
                 // The chart page is HTML produced by Utils.GetTradingView for the "XU100" symbol;
                 // the height is fixed because a WebView inside a scroll view has no natural height
@@ -59,12 +59,12 @@ namespace Lornezo.Pages
                     HeightRequest = 300,
                     Margin = new Thickness(-3, -3, -3, -8)
                 };
-                Con1.Children.Add(myWebView);
+                content.Children.Add(myWebView);
                 Label lbl = new Label { HorizontalOptions = HorizontalAlignment.Center, FontSize = 14, FontFamily = Utils.ProgramFontName, TextColor = Utils.ColorFontBlack, Margin = new Thickness(0, 15, 0, 5), Text = "Veriler 15dk gecikmeli gelmektedir." };
-                Con1.Children.Add(lbl);
+                content.Children.Add(lbl);
                 // Four equal star columns give each of the four buttons a quarter of the width;
                 // only row 0 is used by the buttons.
-                var Con1Grid = new Grid
+                var buttonGrid = new Grid
                 {
                     Margin = new Thickness(0, 20, 0, 20),
                     RowDefinitions =
@@ -80,15 +80,15 @@ namespace Lornezo.Pages
                         new() { Width = GridLength.Star }
                     }
                 };
-                Con1Grid.Children.Add(AddButton("Endeksler", 0, 0, BtnIndex_Clicked));
-                Con1Grid.Children.Add(AddButton("Pariteler", 0, 1, BtnParity_Clicked));
-                Con1Grid.Children.Add(AddButton("Altın", 0, 2, BtnGold_Clicked));
-                Con1Grid.Children.Add(AddButton("Emtia", 0, 3, BtnEmtia_Clicked));
-                Con1.Children.Add(Con1Grid);
-                Con1.Children.Add(AddLayer("En Çok Yükselenler", TopInc, Utils.ColorPositive));
-                Con1.Children.Add(AddLayer("En Çok Düşenler", TopDec, Utils.ColorNegative));
-                Con1.Children.Add(AddLayer("En Çok İşlem Görenler", TopTra, Utils.ColorFontBlack));
-                scrollView.Content = Con1;
+                buttonGrid.Children.Add(AddButton("Endeksler", 0, 0, BtnIndex_Clicked));
+                buttonGrid.Children.Add(AddButton("Pariteler", 0, 1, BtnParity_Clicked));
+                buttonGrid.Children.Add(AddButton("Altın", 0, 2, BtnGold_Clicked));
+                buttonGrid.Children.Add(AddButton("Emtia", 0, 3, BtnEmtia_Clicked));
+                content.Children.Add(buttonGrid);
+                content.Children.Add(AddLayer("En Çok Yükselenler", TopInc, Utils.ColorPositive));
+                content.Children.Add(AddLayer("En Çok Düşenler", TopDec, Utils.ColorNegative));
+                content.Children.Add(AddLayer("En Çok İşlem Görenler", TopTra, Utils.ColorFontBlack));
+                scrollView.Content = content;
                 refreshView.Content = scrollView;
                 // The refresh view goes into PageMain and the page shows Full, so PageMain is
                 // expected to be part of Full as supplied by PageLayoutMain.

@@ -29,8 +29,7 @@ namespace Lornezo.Pages
             StackLayout TradesStack = new StackLayout();
             try
             {
-                Label lbl;
-                lbl = new Label
+                Label lbl = new Label
                 {
                     Margin = new Thickness(10, 20, 0, 20),
                     FontSize = 16,
@@ -66,7 +65,7 @@ namespace Lornezo.Pages
                 // widths match the header grid so the values line up under their titles.
                 DataTemplate dataTemplate = new(() =>
                 {
-                    Grid trader = new Grid
+                    Grid row = new Grid
                     {
                         ColumnDefinitions =
                         {
@@ -76,36 +75,36 @@ namespace Lornezo.Pages
                         },
                         RowDefinitions = { new RowDefinition { Height = 44 } }
                     };
-                    Label l1 = new Label() { FontFamily = Utils.ProgramFontName, FontSize = 14, Margin = new Thickness(20, 0, 0, 0) };
-                    Grid.SetColumn(l1, 0);
-                    l1.SetBinding(Label.TextProperty, "Symbol");
-                    trader.Children.Add(l1);
-                    Label l3 = new Label() { FontFamily = Utils.ProgramFontName, FontSize = 14, Margin = new Thickness(40, 0, 0, 0) };
-                    Grid.SetColumn(l3, 1);
-                    l3.SetBinding(Label.TextProperty, "Price");
-                    trader.Children.Add(l3);
+                    Label symbol = new Label() { FontFamily = Utils.ProgramFontName, FontSize = 14, Margin = new Thickness(20, 0, 0, 0) };
+                    Grid.SetColumn(symbol, 0);
+                    symbol.SetBinding(Label.TextProperty, "Symbol");
+                    row.Children.Add(symbol);
+                    Label price = new Label() { FontFamily = Utils.ProgramFontName, FontSize = 14, Margin = new Thickness(40, 0, 0, 0) };
+                    Grid.SetColumn(price, 1);
+                    price.SetBinding(Label.TextProperty, "Price");
+                    row.Children.Add(price);
                     // LastColumnColor is only the starting colour; the TextColor binding below
                     // replaces it with whatever ColorConverter returns for Percent.
-                    Label l2 = new Label
+                    Label percent = new Label
                     { TextColor = LastColumnColor, FontAttributes = FontAttributes.Bold, FontFamily = Utils.ProgramFontName, FontSize = 14, HorizontalOptions = HorizontalAlignment.End, Margin = new Thickness(0, 0, 20, 0) };
-                    Grid.SetColumn(l2, 2);
+                    Grid.SetColumn(percent, 2);
                     // Shows the value with a leading "% ", for example 2.5 becomes "% 2.5".
-                    l2.SetBinding(Label.TextProperty, new Binding("Percent", stringFormat: "% {0}"));
-                    l2.SetBinding(Label.TextColorProperty, new Binding("Percent", converter: new ColorConverter()));
-                    trader.Children.Add(l2);
+                    percent.SetBinding(Label.TextProperty, new Binding("Percent", stringFormat: "% {0}"));
+                    percent.SetBinding(Label.TextColorProperty, new Binding("Percent", converter: new ColorConverter()));
+                    row.Children.Add(percent);
                     // The top margin of 20 moves the line below the text inside the 44-high row,
                     // which makes it a separator between rows.
-                    BoxView lin = new BoxView { HeightRequest = 1.5, BackgroundColor = Utils.ColorFontBlack, Margin = new Thickness(20, 20, 20, 10), VerticalOptions = HorizontalAlignment.Center };
-                    Grid.SetColumnSpan(lin, 3);
-                    trader.Children.Add(lin);
-                    return trader;
+                    BoxView separator = new BoxView { HeightRequest = 1.5, BackgroundColor = Utils.ColorFontBlack, Margin = new Thickness(20, 20, 20, 10), VerticalOptions = HorizontalAlignment.Center };
+                    Grid.SetColumnSpan(separator, 3);
+                    row.Children.Add(separator);
+                    return row;
                 });
-                StackLayout StackTag = new StackLayout { Margin = new Thickness(5, 15, 0, 0) };
+                StackLayout rows = new StackLayout { Margin = new Thickness(5, 15, 0, 0) };
                 // Binding the ObservableCollection means later Clear and Add calls in GetStats add
                 // and remove rows without rebuilding the layout.
-                BindableLayout.SetItemsSource(StackTag, ToBind);
-                BindableLayout.SetItemTemplate(StackTag, dataTemplate);
-                TradesStack.Children.Add(StackTag);
+                BindableLayout.SetItemsSource(rows, ToBind);
+                BindableLayout.SetItemTemplate(rows, dataTemplate);
+                TradesStack.Children.Add(rows);
             }
             catch (Exception ex)
             {

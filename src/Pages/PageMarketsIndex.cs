@@ -187,7 +187,7 @@ namespace Lornezo.Pages
 
                 // VerticalOptions Start keeps the scroll content top-aligned when the list is
                 // short.
-                ScrollView general = new ScrollView()
+                ScrollView scrollView = new ScrollView()
                 {
                     VerticalOptions = LayoutOptions.Start,
                     Content = new StackLayout()
@@ -242,7 +242,7 @@ namespace Lornezo.Pages
 
                 // The RefreshView must wrap the whole ScrollView so that pulling anywhere on the
                 // page triggers a reload.
-                refreshView.Content = general;
+                refreshView.Content = scrollView;
                 Content = refreshView;
             }
             catch (Exception Error)
