@@ -9,7 +9,6 @@ using Application = Microsoft.Maui.Controls.Application;
 using Color = Microsoft.Maui.Graphics.Color;
 using Colors = Microsoft.Maui.Graphics.Colors;
 
-#nullable disable
 namespace Lornezo.Pages
 {
     public class PageGalleryDetails : ContentPage
@@ -98,18 +97,18 @@ namespace Lornezo.Pages
                     VerticalOptions = LayoutOptions.Fill
                 };
                 if (this.IsAddEnabled)
-                      this.webViewAdds.Source = (WebViewSource) new UrlWebViewSource()
+                      this.webViewAdds.Source = new UrlWebViewSource()
                     {
                         Url = this.topAds.iframe_url
                     };
-                TapGestureRecognizer gestureRecognizer2 = new TapGestureRecognizer();
+                TapGestureRecognizer tapGestureAds = new TapGestureRecognizer();
                 // The handler reads topAds when a tap happens, not when it is attached, so a
                 // topAds set later is the one used.
-                gestureRecognizer2.Tapped += (EventHandler<TappedEventArgs>)((sender, e) => this.GoToAdsLink(this.topAds.link));
-                this.borderAdds.GestureRecognizers.Add(gestureRecognizer2);
-                this.borderAdds.Content = (View)this.webViewAdds;
-                Grid.SetRow((BindableObject)this.borderAdds, 0);
-                grid.Children.Add((IView)this.borderAdds);
+                tapGestureAds.Tapped += (sender, e) => this.GoToAdsLink(this.topAds.link);
+                this.borderAdds.GestureRecognizers.Add(tapGestureAds);
+                this.borderAdds.Content = this.webViewAdds;
+                Grid.SetRow(this.borderAdds, 0);
+                grid.Children.Add(this.borderAdds);
 
                 var title = new Label
                 {
@@ -248,7 +247,7 @@ namespace Lornezo.Pages
                     InputTransparent = true,
                     Margin = new Thickness(0, -1, 0, 0)
                 };
-                this.webViewDetails.Source = (WebViewSource)new HtmlWebViewSource()
+                this.webViewDetails.Source = new HtmlWebViewSource()
                 {
                     // Links are removed after SetPage builds the page, so links that SetPage adds
                     // are removed as well.
