@@ -11,8 +11,8 @@ namespace Lornezo.Services
     public partial class ServiceIndex
     {
         /// <summary>
-        /// The request, client and options are public and replaced on every call, so each fetch
-        /// starts fresh and only the options object carries over between calls.
+        /// A request, client and JSON options of the service's own, public; GetSessionStats reads
+        /// the app's API through Utils.RestAPICall and does not use them.
         /// </summary>
         public RestRequest _request = new RestRequest();
         public RestClient _restClient = new RestClient();
