@@ -8,7 +8,7 @@ using Lornezo.Services;
 
 namespace Lornezo.Tests;
 
-/// <summary>The rules the jobs rest on, through the app's own pages and services.</summary>
+/// <summary>The rules the pages rest on, through the app's own pages and services.</summary>
 public class RuleTests : AppTest
 {
     public RuleTests(AppFixture app) : base(app) { }

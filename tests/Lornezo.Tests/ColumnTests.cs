@@ -5,10 +5,10 @@ using Lornezo.Pages;
 
 namespace Lornezo.Tests;
 
-/// <summary>The columnist, comment, gallery, market and static-page jobs, run as a user runs them.</summary>
-public class ColumnJobTests : AppTest
+/// <summary>The columnist, comment, gallery, market and static pages, used as a user uses them.</summary>
+public class ColumnTests : AppTest
 {
-    public ColumnJobTests(AppFixture app) : base(app) { }
+    public ColumnTests(AppFixture app) : base(app) { }
 
     [Fact]
     public void ColumnDetails_AuthorBodyComments_VotesSwitch_Replies_NewComment_AllColumns()

@@ -9,10 +9,10 @@ using Microsoft.AspNetCore.Http;
 
 namespace Lornezo.Tests;
 
-/// <summary>The news jobs, each run as a user runs it: typed touches on the text screen.</summary>
-public class NewsJobTests : AppTest
+/// <summary>The news pages, each used as a user uses it: typed touches on the text screen.</summary>
+public class NewsTests : AppTest
 {
-    public NewsJobTests(AppFixture app) : base(app) { }
+    public NewsTests(AppFixture app) : base(app) { }
 
     [Fact]
     public void Start_OpensHomeFirst_MenuHasElevenEntries_FooterOpensLinks()
